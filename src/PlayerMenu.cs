@@ -1,0 +1,646 @@
+using UnityEngine;
+using System;
+using System.Linq;
+using System.Collections.Generic;
+
+public class PlayerMenu : MonoBehaviour
+{
+    public UIMainScreen mainScreen;
+    public MiniGameMenu miniGameMenu;
+    public GameObject btnSpeaker;
+    public GameObject btnBackgroundMusic;
+
+    public UISprite btnSpeakerIcon;
+    public UISprite btnMicrophoneIcon;
+
+    public UILabel labelText1;
+    public UILabel labelText2;
+    public UIWidget uiKaraokeBlockBg;
+    public UISprite uiKaraokeBg;
+
+    public UILabel titleLabel;
+    public UILabel labelCount;
+    public UILabel timeLabel;
+
+    public UISlider musicSlider;
+    public ObjectState musicSliderState;
+    public UISprite playButtonIcon;
+    public GameObject roof;
+	public GameObject blockUI;
+	public GameObject thumb;
+
+    private readonly String btnPlayIcon = "btnPlay";
+    private readonly String btnPauseIcon = "btnPause";
+
+    private AudioClip music;
+    private int currentTrack = 1;
+
+    private string totalTimeLabel;
+    private bool isRecordingVoice = false;
+
+    private string currentTrackId = string.Empty;
+
+    private int clapHeadCount = 3;
+    DateTime NextActionDate = DateTime.Now.AddSeconds(30.0);
+
+	void Awake()
+	{
+		SoundManager.OnPlaybackStarted += OnPlaybackStarted;
+		SoundManager.OnPlaybackFinished += OnPlaybackFinished;
+		musicSlider.onDragFinished = OnMusicSliderDraged; 
+		blockUI.SetActive(false);
+		btnSpeaker.SetActive(false);
+		ClosePalm();
+	}
+
+	void Start()
+	{
+		// Track indices start at 1, so the list lookups here and in SetData assume GetTrackList()
+		// is indexed by that same 1-based number.
+		SetData(currentTrack, PlaylistData.GetTrackList()[currentTrack]);
+		MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_QUIET);
+		Show(true);
+	}
+
+	void Update()
+	{
+		praceEarHandler();
+		if (music == null) return;
+
+		// The highlight background is hidden every frame while music is stopped or the slider is
+		// held; only GetText turns it back on, and only when a lyric line is non-empty.
+		if(!SoundManager.IsMusicPlaying() || musicSliderState.isPressed) 
+			SetKaraokeBgVisibility(false);
+			
+		// While the slider is held, playback follows the thumb each frame; otherwise the thumb
+		// follows playback, e.g. 45 s into a 180 s clip gives a value of 0.25.
+		if(musicSliderState.isPressed == false)
+			musicSlider.value = SoundManager.GetMusicTime() / music.length;
+		else
+			SoundManager.PlayMusic(musicSlider.value * music.length);
+
+        this.uiKaraokeBlockBg.gameObject.SetActive(SoundManager.IsMusicPlaying());
+        btnBackgroundMusic.SetActive(!SoundManager.IsMusicPlaying());
+
+		labelCount.text = String.Format("{0}/{1}", currentTrack, PlaylistData.GetTrackList().Count);
+
+        timeLabel.text = String.Format("{0}", FormatTime(SoundManager.GetMusicTime()));
+
+        // Dragging the seek bar clears the lyrics and idles the mouth, so stale highlight text is
+        // not shown at the new position.
+        if (SoundManager.IsMusicPlaying() && musicSliderState.isPressed)
+        {
+            labelText1.text = labelText2.text = string.Empty;
+            PlayDefaultAnimation();
+        }
+        else if (SoundManager.IsMusicPlaying() && !musicSliderState.isPressed)
+        {
+            RunTextAnimation();
+        }
+	}
+
+	void OnDestroy()
+	{
+		SoundManager.OnPlaybackStarted -= OnPlaybackStarted;
+		SoundManager.OnPlaybackFinished -= OnPlaybackFinished;
+	}
+
+    /// <summary>
+    /// Showing assigns the touch handlers outright, replacing whatever another menu set; hiding
+    /// removes only this menu's own handlers.
+    /// </summary>
+    public void Show(bool show)
+    {
+        this.gameObject.SetActive(show);
+        this.SetKaraokeBgVisibility(false);
+
+        if (show)
+        {
+            World3D.Instance.onRightPaw = OnRightPaw;
+            World3D.Instance.onLefttPaw = OnLefttPaw;
+            World3D.Instance.onLeftLeg = OnLeftLeg;
+            World3D.Instance.onRightLeg = OnRightLeg;
+            World3D.Instance.onTail = OnTail;
+            World3D.Instance.onStomach = OnStomach;
+            World3D.Instance.onHead = OnHead;
+        }
+        else
+        {
+            World3D.Instance.onRightPaw -= OnRightPaw;
+            World3D.Instance.onLefttPaw -= OnLefttPaw;
+            World3D.Instance.onLeftLeg -= OnLeftLeg;
+            World3D.Instance.onRightLeg -= OnRightLeg;
+            World3D.Instance.onTail -= OnTail;
+            World3D.Instance.onStomach -= OnStomach;
+            World3D.Instance.onHead -= OnHead;
+        }
+    }
+
+	public void OnBtnClickPlay()
+	{
+		Debug.Log("OnBtnClickPlay");
+		Play();
+	}
+
+	public void OnBtnClickPlayPrevious()
+	{
+		Debug.Log("OnBtnClickPlayPrevious");
+		PlayPrevious();
+	}
+	
+	public void OnBtnClickPlayNext()
+	{
+		Debug.Log("OnBtnClickPlayNext");
+		// The index is incremented before PlayNext, which wraps anything past the last track back
+		// to 1.
+		currentTrack++;
+		PlayNext(currentTrack);
+	}
+
+    public void OnBtnClickTalk()
+    {
+        Debug.Log("OnBtnClickTalk");
+    }
+
+    public void OnBtnClickToast()
+    {
+        Debug.Log("OnBtnClickToast");
+        MouthController.GetInstance().StopInterrupt();
+        MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_TOAST);
+    }
+
+	public void OnBtnClickBubbles()
+	{
+		Debug.Log("OnBtnClickBubbles");
+		
+		// Music, recording and voice playback are all stopped before switching to the mini game,
+		// so nothing keeps playing behind it.
+		if(SoundManager.IsMusicPlaying())
+		{
+			SoundManager.PauseMusic();
+            this.playButtonIcon.spriteName = this.btnPlayIcon;
+            labelText1.text = labelText2.text = string.Empty;
+		}
+		
+		if(this.isRecordingVoice)
+		{
+			this.isRecordingVoice = false;
+			this.btnSpeaker.SetActive(true);
+			this.btnSpeakerIcon.spriteName = "btnSpeakerOff";
+			this.btnMicrophoneIcon.spriteName = "btnMicOff";
+			MicrophoneKaraoke.GetInstance().StopRecordingVoice();
+		}
+		
+		if(SoundManager.IsVoicePlaying())
+		{
+			SoundManager.PauseVoice();
+			this.btnSpeaker.SetActive(true);
+            this.btnSpeakerIcon.spriteName = "btnSpeakerOff";
+		}
+
+        PlayDefaultAnimation();
+        this.Show(false);
+        miniGameMenu.Show(true);
+    }
+
+    public void OnBtnClickPurchase()
+    {
+        Debug.Log("OnBtnClickPurchase");
+
+        SongsPurchaseMenu.Show();
+    }
+
+	public void OnBtnClickRecordVoice()
+	{
+		Debug.Log("OnBtnClickRecordVoice");
+		
+		// Toggling recording reloads the track through PlayKaraoke, because SetData picks the
+		// instrumental clip while recording and the sung clip otherwise.
+		this.isRecordingVoice = !this.isRecordingVoice;
+		
+		this.btnMicrophoneIcon.spriteName = (this.isRecordingVoice) ? "btnMicOn" : "btnMicOff";
+
+		PlayKaraoke();
+	}
+	
+	public void OnBtnClickPlayVoice()
+	{
+		Debug.Log("OnBtnClickPlayVoice");
+		 
+		if(!SoundManager.IsVoicePlaying())
+		{
+			SoundManager.PlayVoice(MicrophoneKaraoke.GetInstance().RecordedAudioClip);
+			
+			this.btnSpeakerIcon.spriteName = "btnSpeakerOn";
+		}
+		else
+		{
+			SoundManager.PauseVoice();
+			
+			this.btnSpeakerIcon.spriteName = "btnSpeakerOff";
+		}
+	}
+	
+	public void Play()
+	{
+		// Music and background music are kept exclusive, and the recorded voice is paused before
+		// the song starts.
+		if(!SoundManager.IsMusicPlaying())
+		{
+            this.mainScreen.StopBackgroundMusic();
+
+            SoundManager.PauseVoice();
+
+            this.btnSpeaker.SetActive(false);
+			this.btnSpeakerIcon.spriteName = "btnSpeakerOff";
+			
+			SoundManager.PlayMusic();
+			
+            this.playButtonIcon.spriteName = this.btnPauseIcon;
+
+            UILocalize localize = titleLabel.GetComponent<UILocalize>();
+            localize.SetKey("config.TrackId_" + currentTrackId);
+		}
+		else
+		{
+			// The speaker button appears on pause only once a finished recording exists.
+			this.btnSpeaker.SetActive(MicrophoneKaraoke.GetInstance().RecordedAudioClip != null && !MicrophoneKaraoke.GetInstance().IsRecording);
+			
+			SoundManager.PauseMusic();
+			
+            this.playButtonIcon.spriteName = this.btnPlayIcon;
+
+            labelText1.text = labelText2.text = string.Empty;
+            PlayDefaultAnimation();
+		}
+	}
+	
+	public void PlayKaraoke()
+	{
+        if(SoundManager.IsVoicePlaying())
+        {
+            SoundManager.PauseVoice();
+
+            this.btnSpeakerIcon.spriteName = "btnSpeakerOff";
+        }
+
+		if(this.isRecordingVoice)
+		{
+            MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_CUT);
+			this.btnSpeaker.SetActive (false);
+			MicrophoneKaraoke.GetInstance().StartRecordingVoice("record");
+		}
+		else
+		{
+			MicrophoneKaraoke.GetInstance().StopRecordingVoice();
+
+            this.btnSpeaker.SetActive(!SoundManager.IsMusicPlaying());
+        }
+
+		// PlayNext reloads the current index, swapping in the clip that matches the new recording
+		// state.
+		PlayNext(currentTrack); 
+	}
+
+	public void PlayPrevious()
+    {
+        // Any position of one second or more restarts the current track; only at the very start
+        // does it step back a track, with index 0 wrapping to 1.
+        if((int)SoundManager.GetMusicTime() > 0)
+        {
+            SoundManager.PlayMusic(0);
+        }
+        else
+        {
+            currentTrack--;
+            PlayNext(currentTrack);
+        }
+	}
+	
+	public void PlayNext(int index)
+    {
+        // The position is reset before the playing state is read below, and that state decides
+        // whether the new clip resumes.
+        SoundManager.PlayMusic(0);
+
+        // Out-of-range indices fall back to 1; the index argument itself is not read, only
+        // currentTrack.
+        currentTrack = (currentTrack < 1 || currentTrack > PlaylistData.GetTrackList().Count) ? 1 : currentTrack;
+		bool isPlaying  = SoundManager.IsMusicPlaying();
+		SetData(currentTrack, PlaylistData.GetTrackList()[currentTrack]);
+		if(isPlaying)
+			SoundManager.PlayMusic();
+	}
+
+    public void Stop()
+	{
+		SoundManager.StopMusic();
+        this.playButtonIcon.spriteName = this.btnPlayIcon;
+
+		musicSlider.value = 0;
+		SoundManager.PlayMusic(0);
+
+        PlayDefaultAnimation();
+	}
+
+    public void PlayDefaultAnimation()
+    {
+        // Idle mouth animation runs only when no other mouth state is active, so touch reactions
+        // are not cut off.
+        if (MouthController.GetInstance().CurrentState != MouthController.MouthState.MOUTH_QUIET)
+            return;
+
+        World3D.Instance.catModel.GetComponent<Animation>()["mout1mute"].layer = 1;
+        World3D.Instance.catModel.GetComponent<Animation>().CrossFade("mout1mute", 0.5f);
+        World3D.Instance.catModel.GetComponent<Animation>().CrossFade("default", 0.5f);
+    }
+
+    public void PlayDefaultAnimationStopTalk()
+    {
+    }
+
+    private void SetKaraokeBgVisibility(bool visible)
+    {
+        this.uiKaraokeBg.gameObject.SetActive(visible);
+    }
+
+	/// <summary>
+	/// Starting playback of the recording resets the song to the start and shows the play icon.
+	/// </summary>
+	private void OnPlaybackStarted()
+	{
+        Stop();
+        this.playButtonIcon.spriteName = btnPlayIcon;
+    }
+
+    private void OnPlaybackFinished()
+    {
+        this.btnSpeakerIcon.spriteName = "btnSpeakerOff";
+    }
+
+	public void SetData(int index, string id)
+	{
+        currentTrackId = id;
+        UILocalize localize = titleLabel.GetComponent<UILocalize>();
+        localize.SetKey("config.TrackId_" + currentTrackId);
+        labelText1.text = labelText2.text = string.Empty;
+        currentTrack = index;
+        // The id is expected to contain "Track"; the text after it becomes the clip-name suffix,
+        // e.g. "Track05" gives "TrackEn05" and "TrackInstrumentalEn05" when the language is "En".
+        // An id without "Track" throws here.
+        string[] delimiters = id.Split(new string[] { "Track" }, StringSplitOptions.None);
+        string regularVoice = string.Format("Track{0}{1}", Localization.language, delimiters[1]);
+		string karaokeVoice = string.Format("TrackInstrumental{0}{1}", Localization.language, delimiters[1]);
+		string track = this.isRecordingVoice ? karaokeVoice : regularVoice;
+		music = DLCManager.GetData<AudioClip>(track);
+        SoundManager.SetVoice(music);
+        totalTimeLabel = this.FormatTime(music.length);
+
+        // Lyric and animation timing is cleared before loading, so a track with no text file
+        // leaves an empty list rather than the previous track's data.
+        BackgroundData.States.Data.Clear();
+
+        var fileLoader = new DLCFileLoader();
+        // Timing always comes from the sung track's text file, even when the instrumental clip is
+        // playing.
+        var jsonData = fileLoader.readFileFromDLC<ClipsStates>(regularVoice + "Text");
+        if (jsonData != null)
+        {
+            BackgroundData.States.Data.AddRange(jsonData.Data);
+            foreach (var soundBackground in BackgroundData.States.Data)
+            {
+                foreach (var clipLayer in soundBackground.ClipLayers)
+				{
+					// Animation entries are sorted so RunTextAnimation can scan backwards for the
+					// latest one already started.
+					clipLayer.AnimationData.Sort();
+				}
+            }
+        }
+    }
+
+    private string FormatTime(float time)
+    {
+        // Minutes and zero-padded seconds, e.g. 125.7 s gives "2:05".
+        float money = Mathf.Floor(time % 60);
+        float security = Mathf.Floor(time / 60); 
+        if (money < 10)
+            return security + ":0" + money;
+        else
+            return security + ":" + money;
+    }
+
+    private void RunTextAnimation()
+    {
+        if(MouthController.GetInstance().CurrentState != MouthController.MouthState.MOUTH_QUIET)
+            return;
+
+        ClipsStates backgroundState = BackgroundData.States;
+        // Only the first clip entry is used; this assumes SetData loaded at least one.
+        ClipEntry soundBackground = backgroundState.Data[0];
+
+        for (int i = 0; i < soundBackground.ClipLayers.Count; i++)
+        {
+            // While recording, only the first animation layer drives the cat.
+            if (i > 0 && isRecordingVoice)
+                break;
+            ClipLayer clipLayer = soundBackground.ClipLayers[i];
+            for (int j = clipLayer.AnimationData.Count - 1; j >= 0; j--)
+            {
+                AnimationStateOnAuidoClip animationOnAudioClipState = clipLayer.AnimationData[j];
+                if (SoundManager.GetMusicTime() < animationOnAudioClipState.AnimationStartTime)
+                    continue;
+
+                // If the latest started animation is already running, it is left alone instead of
+                // being restarted every frame.
+                if (World3D.Instance.catModel.GetComponent<Animation>()[animationOnAudioClipState.NewAnimationState].enabled)
+                    break;
+
+                World3D.Instance.catModel.GetComponent<Animation>()[animationOnAudioClipState.NewAnimationState].speed = animationOnAudioClipState.AnimationSpeed;
+                World3D.Instance.catModel.GetComponent<Animation>()[animationOnAudioClipState.NewAnimationState].layer = i;
+                World3D.Instance.catModel.GetComponent<Animation>().CrossFade(animationOnAudioClipState.NewAnimationState, 0.5f);
+                break;
+            }
+        }
+
+        // The loop stops before index 0, so the first text entry is never chosen here.
+        for (int j = soundBackground.GetClipLayer(null).TextData.Count - 1; j > 0; j--)
+        {
+            TextStateOnAuidoClip backgroundOnAudioClipState = soundBackground.GetClipLayer(null).TextData[j];
+            if (SoundManager.GetMusicTime() > backgroundOnAudioClipState.TextStartTime)
+            {
+                this.ShowOnScreenText(backgroundOnAudioClipState);
+                break;
+            }
+        }
+    }
+
+    void ShowOnScreenText(TextStateOnAuidoClip backgroundOnAudioClipState)
+	{
+        string text1 = GetText(backgroundOnAudioClipState, true);
+		string text2 = GetText(backgroundOnAudioClipState, false);
+		string showedString = string.Empty;
+		float srtTime = 0.0f;
+		float backgroundTextStartTime = 0.0f;
+		float backgroundTextEndTime = 0.0f;
+		bool visibility = false;
+        foreach (var textHighlightData in backgroundOnAudioClipState.TextHighlightData)
+        {
+            foreach (var textData in textHighlightData.Data)
+            {
+                // Each chunk's window is the sum of earlier delays from the line's start time;
+                // e.g. delays 0.5 and 0.3 put the second chunk at start+0.5 to start+0.8.
+                backgroundTextStartTime = backgroundOnAudioClipState.TextStartTime + srtTime;
+                backgroundTextEndTime = backgroundTextStartTime + textData.Delay;
+                srtTime = srtTime + textData.Delay;
+                showedString = showedString + textData.Text;
+                if (SoundManager.GetMusicTime() >= backgroundTextStartTime && SoundManager.GetMusicTime() <= backgroundTextEndTime)
+                {
+                    visibility = true;
+                    break;
+                }
+            }
+            // Words are joined with a space, so the highlighted length tracks the spacing of the
+            // displayed line.
+            showedString = showedString + " ";
+            if (visibility)
+                break;
+        }
+        if (SoundManager.GetMusicTime() < backgroundOnAudioClipState.TextStartTime)
+            showedString = string.Empty;
+
+        // The sung prefix is split at the same position as the line break in the full text, so
+        // each label gets its own highlighted part.
+        int index = backgroundOnAudioClipState.NewTextState.IndexOf ('\n');
+		
+		if (index > -1 && showedString.Length > index)
+				showedString = showedString.Insert (index, "\n");
+		
+        string[] withNewString = showedString.Split(new Char[] { '\n' });
+
+        // The colour tags mark the sung prefix orange and the rest white; inserting at the end
+        // first keeps the start offset valid. If the prefix is longer than the line, Insert
+        // throws.
+        text1 = text1.Insert(withNewString[0].Trim().Length, "[FFFFFF]");
+        text1 = text1.Insert(0, "[FF6A00]");
+
+        if (withNewString.Length >= 2)
+        {
+            text2 = text2.Insert(withNewString[1].Trim().Length, "[FFFFFF]");
+            text2 = text2.Insert(0, "[FF6A00]");
+        }
+
+        labelText1.text = text1;
+        labelText2.text = text2;
+	}
+
+	string GetText(TextStateOnAuidoClip backgroundOnAudioClipState, bool isTop)
+	{
+        // This also shows the highlight background whenever the line has text.
+        SetKaraokeBgVisibility(backgroundOnAudioClipState.NewTextState.Length > 0);
+        string[] newTextState = backgroundOnAudioClipState.NewTextState.Split(new Char[] { '\n' });
+        if(isTop)
+            return string.Format("{0}", newTextState[0]);
+
+        return string.Format("{0}", (newTextState.Length >= 2 ? newTextState[1] : string.Empty));
+    }
+
+    private void OnMusicSliderDraged()
+    {
+        SoundManager.PlayMusic(musicSlider.value * music.length);
+    }
+
+    void OnRightPaw()
+    {
+        MouthController.GetInstance().StopInterrupt();
+        MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_HAPPY_LOOP);
+    }
+
+    void OnLefttPaw()
+    {
+        MouthController.GetInstance().StopInterrupt();
+		blockUI.SetActive(true);
+		roof.transform.localPosition = new Vector3(roof.transform.localPosition.x,roof.transform.localPosition.y, 0.0f);
+        // The palm overlay and input blocker stay up until the animation callback closes them.
+        MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_CLAP_HEAD,  "clapHead2",  false, congratulationComplite);
+    }
+    void OnTail()
+    {
+        MouthController.GetInstance().StopInterrupt();
+        MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_LAUGH);
+    }
+
+    void OnRightLeg()
+    {
+        MouthController.GetInstance().StopInterrupt();
+        MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_LAUGH);
+    }
+
+    void OnLeftLeg()
+    {
+        MouthController.GetInstance().StopInterrupt();
+        MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_LAUGH);
+    }
+
+    void OnHead()
+    {
+        MouthController.GetInstance().StopInterrupt();
+        // The first three head taps give the normal reaction; the fourth picks one of two at
+        // random and resets the count.
+        if (clapHeadCount > 0)
+        {
+            MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_CLAP_HEAD, "clapHead", false);
+            clapHeadCount--;
+        }
+        else
+        {
+            if (Global.GetRandom().Next(0, 2) == 1)
+            {
+                MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_CLAP_HEAD, "lica_ne_kasatjsja", false);
+            }
+            else
+            {
+                blockUI.SetActive(true);
+                roof.transform.localPosition = new Vector3(roof.transform.localPosition.x, roof.transform.localPosition.y, 0.0f);
+                MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_CLAP_HEAD, "clapHead2", false, congratulationComplite);
+            }
+            clapHeadCount = 3;
+        }
+    }
+
+    void OnStomach()
+    {
+        MouthController.GetInstance().StopInterrupt();
+        MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_HAPPY_INTRO);
+    }
+
+	void congratulationComplite()
+	{
+		ClosePalm();
+		blockUI.SetActive(false);
+	}
+	
+	void ClosePalm()
+	{
+		// The palm overlay is hidden by pushing it back along z rather than by deactivating it.
+		roof.transform.localPosition = new Vector3(roof.transform.localPosition.x,roof.transform.localPosition.y, 1000.0f);
+	}
+
+    void praceEarHandler()
+    {
+        // Ear gliding is tried at random 20–59 s intervals, and only while nothing is playing and
+        // the ear animation state is current.
+        if (DateTime.Now < NextActionDate) return;
+        UpdateNextActionDate();
+        
+        if (SoundManager.IsMusicPlaying() || SoundManager.IsVoicePlaying() || MouthController.GetInstance().CurrentEventState != MouthController.MouthState.EAR_ANIMATION)
+            return;
+
+        MouthController.GetInstance().Play(MouthController.MouthState.EAR_GLIDING);
+    }
+
+    void UpdateNextActionDate()
+    {
+        NextActionDate = DateTime.Now.AddSeconds(Global.GetRandom().Next(20, 60));
+    }
+}

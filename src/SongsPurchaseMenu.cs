@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Soomla.Store;
+
+public class SongsPurchaseMenu : MonoBehaviour
+{
+	private static GameObject s_sPrefab;
+
+	public UISprite checkBox1;
+	public UISprite checkBox2;
+	public UISprite checkBox3;
+
+	public GameObject btnBuySongPack1;
+	public GameObject btnBuySongPack2;
+	public GameObject btnBuySongPack3;
+	public GameObject btnBuySongAllPacks;
+
+	/// <summary>
+	/// The prefab is loaded once and cached; each call adds a new menu instance under the first
+	/// UIRoot found.
+	/// </summary>
+	public static SongsPurchaseMenu Show()
+	{
+		if (s_sPrefab == null)
+		{
+			s_sPrefab = (Resources.Load("Prefabs/Panels/SongsPurchaseMenu") as GameObject);
+		}
+		UIRoot uiroot = (UIRoot)UnityEngine.Object.FindObjectOfType(typeof(UIRoot));
+		GameObject gameObject = NGUITools.AddChild(uiroot.gameObject, s_sPrefab);
+		SongsPurchaseMenu component = gameObject.GetComponent<SongsPurchaseMenu>();
+		// Anchors stretch the panel to fill the UI root.
+		gameObject.GetComponent<UIWidget>().SetAnchor(uiroot.gameObject, 0, 0, 0, 0);
+		component.SetData();
+		return component;
+	}
+
+	public void SetData()
+	{
+		UpdateChecks();
+	}
+
+	public void OnBtnClickPurchasePack1()
+	{
+		Debug.Log("OnBtnClickPurchasePack1");
+		purchase("songsPack1");
+
+	}
+
+	public void OnBtnClickPurchasePack2()
+	{
+		Debug.Log("OnBtnClickPurchasePack2");
+		purchase("songsPack2");
+	}
+
+	public void OnBtnClickPurchasePack3()
+	{
+		Debug.Log("OnBtnClickPurchasePack3");
+		purchase("songsPack3");
+	}
+
+	public void OnBtnClickPurchaseAllPacks()
+	{
+		Debug.Log("OnBtnClickPurchaseAllPacks");
+		purchase("songsAllPack");
+	}
+
+	public void OnBtnClickRestore()
+	{
+		Debug.Log("OnBtnClickRestore");
+		SoomlaStore.RestoreTransactions ();
+	}
+
+	public void OnBtnClickClose()
+	{
+		Debug.Log("OnBtnClickClose");
+		Close ();
+	}
+
+	public void OnMarketPurchase(PurchasableVirtualItem pvi, string payload, Dictionary<string, string> extra)
+	{
+		Debug.Log("OnMarketPurchase!");
+		this.UpdateChecks();
+		// Rebuilds the track list so newly bought songs are available without a restart.
+		global::열.TrackList.Init();
+	}
+
+	public void OnRestoreTransactionsFinished(bool success)
+	{
+		Debug.Log("OnRestoreTransactionsFinished!");
+		this.UpdateChecks();
+	}
+
+	private void purchase(string songsPackItemId)
+	{
+		try
+		{
+			// The preloader shown here is hidden only if BuyItem throws; on success something else
+			// must hide it.
+			PreloaderMenu.열();
+			StoreInventory.BuyItem (songsPackItemId);
+		}
+		catch(Exception)
+		{
+			PreloaderMenu.얕();
+		}
+	}
+
+	private void UpdateChecks()
+	{
+		int balance1 = StoreInventory.GetItemBalance("songsPack1");
+		int balance2 = StoreInventory.GetItemBalance("songsPack2");
+		int balance3 = StoreInventory.GetItemBalance("songsPack3");
+		int balanceAll = StoreInventory.GetItemBalance("songsAllPack");
+
+		// A checked box is never reset to unchecked by this method.
+		checkBox1.spriteName = (balance1 > 0 || balanceAll > 0) ? "checkBoxChecked" : checkBox1.spriteName;
+		checkBox2.spriteName = (balance2 > 0 || balanceAll > 0) ? "checkBoxChecked" : checkBox2.spriteName;
+		checkBox3.spriteName = (balance3 > 0 || balanceAll > 0) ? "checkBoxChecked" : checkBox3.spriteName;
+
+		btnBuySongPack1.SetActive(balance1 <= 0 && balanceAll <= 0);
+		btnBuySongPack2.SetActive(balance2 <= 0 && balanceAll <= 0);
+		btnBuySongPack3.SetActive(balance3 <= 0 && balanceAll <= 0);
+		// The all-packs button hides as soon as any single pack is owned.
+		btnBuySongAllPacks.SetActive(balance1 == 0 && balance2 == 0 && balance3 == 0 && balanceAll == 0);
+	}
+
+	private void Close()
+	{
+		UnityEngine.Object.Destroy (this.gameObject);
+	}
+
+	private void FixedUpdate()
+	{
+		// Polls store balances every fixed step so the UI also reflects purchases completed
+		// outside this menu's callbacks.
+		this.UpdateChecks();
+	}
+}

@@ -1,0 +1,42 @@
+using System;
+using UnityEngine;
+
+namespace 열
+{
+    public class RandomUtils
+    {
+        /// <summary>
+        /// One shared generator for the whole game; System.Random is not thread-safe, so call it
+        /// only from the main thread.
+        /// </summary>
+        private static System.Random s_random = new System.Random();
+
+        public static System.Random GetRandom()
+        {
+            return s_random;
+        }
+
+        public static int RandomSign()
+        {
+            // Next(-10, 10) yields -10..9; eleven of twenty values are <= 0, so -1 comes up 55% of
+            // the time.
+            return s_random.Next(-10, 10) <= 0 ? -1 : 1;
+        }
+
+        public static int RandomDirection()
+        {
+            // Upper bound is exclusive, giving -1, 0 or 1 with equal odds.
+            return s_random.Next(-1, 2);
+        }
+
+        public static Vector2 GetCameraWorldSize(Camera a)
+        {
+            // Example: 1920x1080 with orthographicSize 5 gives height 10 and width about 17.78
+            // world units.
+            var num = (float)Screen.width / (float)Screen.height;
+            var orthographicSize = a.orthographicSize * 2f;
+            var x = orthographicSize * num;
+            return new Vector2(x, orthographicSize);
+        }
+    }
+}
