@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Soomla.Store;
 using Game;
+using 열;
 
 /// <summary>
 /// Drives the bubble mini-game: a per-frame loop spawns bubbles and items, counts pops and misses,
@@ -134,27 +135,27 @@ public class MiniGameMenu : MonoBehaviour
         this.gameStarted = this.gamePause = false;
         this.UpdateBtnPlayState();
 
-        if (ModelManager.Instance.bubbleState == null)
+        if (GameGlobals.gameState.bubbleState == null)
         {
             // The first visit creates the play allowance with a full set of attempts.
-            ModelManager.Instance.bubbleState = new BubbleState(ATTEMPTS_COUNT, DateTime.Now.ToBinary());
+            GameGlobals.gameState.bubbleState = new BubbleState(ATTEMPTS_COUNT, DateTime.Now.ToBinary());
         }
 
-        long lastAttempt = ModelManager.Instance.bubbleState.LastActivation;
+        long lastAttempt = GameGlobals.gameState.bubbleState.LastActivation;
 
         // Attempts refill only when no bought plays remain, the daily attempts are used up, and
         // the lock time from LastActivation has passed. Clear sets that lock to 24 hours after the
         // last counted play.
-        if (StoreInventory.GetItemBalance("gameBubble") <= 0 && ModelManager.Instance.bubbleState.Attempts <= 0 && DateTime.Now > DateTime.FromBinary(lastAttempt))
+        if (StoreInventory.GetItemBalance("gameBubble") <= 0 && GameGlobals.gameState.bubbleState.Attempts <= 0 && DateTime.Now > DateTime.FromBinary(lastAttempt))
         {
-            ModelManager.Instance.bubbleState.Attempts = ATTEMPTS_COUNT;
+            GameGlobals.gameState.bubbleState.Attempts = ATTEMPTS_COUNT;
         }
 
         this.BurnWindow();
 
         this.currentLevel = this.startLevel;
         this.labelScores.text = string.Format(Localization.Get("bubbleGameScrores"), 0);
-        this.labelRecord.text = string.Format(Localization.Get("bubbleGameRecord"), ModelManager.Instance.bubbleGameRecord);
+        this.labelRecord.text = string.Format(Localization.Get("bubbleGameRecord"), GameGlobals.gameState.bubbleGameRecord);
 
         // Opening the menu goes straight into the play flow: either the level picker or the
         // purchase menu.
@@ -167,22 +168,22 @@ public class MiniGameMenu : MonoBehaviour
 
         // With no running game, no bought balance and no daily attempts left, the purchase menu
         // opens and nothing starts.
-        if (!this.gameStarted && StoreInventory.GetItemBalance("gameBubble") <= 0 && ModelManager.Instance.bubbleState.Attempts <= 0)
+        if (!this.gameStarted && StoreInventory.GetItemBalance("gameBubble") <= 0 && GameGlobals.gameState.bubbleState.Attempts <= 0)
         {
             MiniGamePurchaseMenu.Show();
             return;
         }
 
-        if (DynamicEventsManager.Instance.CurrentEventState != DynamicEventsManager.EventState.BROKEN)
+        if (CatEventAudio.Instance().CurrentEventState != CatEventAudio.CatEvent.PlayWithCatHead)
         {
-            DynamicEventsManager.Instance.StopInterrupt();
+            CatEventAudio.Instance().StopInterrupt();
         }
 
         if (!this.gameStarted)
         {
             // The picker is bounded by the best level reached, and choosing a level calls
             // OnSelectLevel, which starts the game.
-            MiniGameLevelMenu.Show(ModelManager.Instance.bubbleGameBestLevel, OnSelectLevel);
+            MiniGameLevelMenu.Show(GameGlobals.gameState.bubbleGameBestLevel, OnSelectLevel);
         }
         else
         {
@@ -192,7 +193,7 @@ public class MiniGameMenu : MonoBehaviour
                 // never count.
                 this.RemoveBubbles();
 
-                if (DynamicEventsManager.Instance.CurrentEventState != DynamicEventsManager.EventState.BROKEN)
+                if (CatEventAudio.Instance().CurrentEventState != CatEventAudio.CatEvent.PlayWithCatHead)
                 {
                     World3D.Instance.catModel.GetComponent<Animation>().CrossFade("showBubbleBottle");
                 }
@@ -205,16 +206,16 @@ public class MiniGameMenu : MonoBehaviour
             {
                 this.gamePause = true;
 
-                SoundManager.PlayEffect("Audio/BubbleGame/FX04");
-                SoundManager.PauseBgMusic();
+                SoundManager.PlaySoundOneShot("Audio/BubbleGame/FX04");
+                SoundManager.StopBackgroundSound();
 
-                if (DynamicEventsManager.Instance.CurrentEventState != DynamicEventsManager.EventState.BROKEN)
+                if (CatEventAudio.Instance().CurrentEventState != CatEventAudio.CatEvent.PlayWithCatHead)
                 {
-                    DynamicEventsManager.Instance.Play(DynamicEventsManager.EventState.PAUSE, string.Empty, true, this.OnBtnClickBackFinish);
+                    CatEventAudio.Instance().Play(CatEventAudio.CatEvent.HideBubbleDevices, string.Empty, true, this.OnBtnClickBackFinish);
                 }
             }
 
-            ModelManager.isCatHide = false;
+            GameGlobals.stateFlag1 = false;
 
             this.UpdateBtnPlayState();
         }
@@ -230,11 +231,11 @@ public class MiniGameMenu : MonoBehaviour
         // and stick once it finishes.
         if (this.gameStarted)
         {
-            DynamicEventsManager.Instance.Play(DynamicEventsManager.EventState.PAUSE, string.Empty, true, this.OnBtnClickBackAnimationFinish);
+            CatEventAudio.Instance().Play(CatEventAudio.CatEvent.HideBubbleDevices, string.Empty, true, this.OnBtnClickBackAnimationFinish);
         }
 
         this.gameStarted = this.gamePause = false;
-        ModelManager.isCatHide = false;
+        GameGlobals.stateFlag1 = false;
 
         World3D.Instance.bottle.GetComponent<Renderer>().enabled = false;
         World3D.Instance.stick.GetComponent<Renderer>().enabled = false;
@@ -242,16 +243,16 @@ public class MiniGameMenu : MonoBehaviour
         this.Show(false);
         this.playerMenu.Show(true);
 
-        if (SoundManager.IsMusicOn())
+        if (SoundManager.IsSoundSourceEnabled())
         {
-            SoundManager.PlayBackground(null);
+            SoundManager.PlayBackgroundSound(null);
         }
     }
 
     public void OnBtnClickTop10()
     {
         Debug.Log("OnBtnClickTop10!");
-        MiniGameTopTableMenu.Show(ModelManager.Instance.topTable, currentBubbleRecord);
+        MiniGameTopTableMenu.Show(GameGlobals.gameState.topTable, currentBubbleRecord);
     }
 
     /// <summary>
@@ -284,7 +285,7 @@ public class MiniGameMenu : MonoBehaviour
         this.momentAngleBurn = DateTime.Now.AddSeconds(1);
         // The first item falls between 5 and 9 seconds after the start, given an exclusive upper
         // bound.
-        this.momentItemBurn = DateTime.Now.AddSeconds(RandomGenerator.Instance.Next(5, 10));
+        this.momentItemBurn = DateTime.Now.AddSeconds(RandomUtils.GetRandom().Next(5, 10));
 
         this.labelScores.text = string.Format(Localization.Get("bubbleGameScrores"), 0);
         this.labelInfo.transform.localScale = new Vector3(0.9f, 0.9f, 0.9f);
@@ -293,15 +294,15 @@ public class MiniGameMenu : MonoBehaviour
         this.gameStarted = false;
         this.gamePause = false;
 
-        ModelManager.toBubbleGame = ModelManager.toItemGame = false;
+        GameGlobals.stateFlag2 = GameGlobals.stateFlag3 = false;
 
         // Each started game uses one daily attempt and locks the refill for 24 hours. When no
         // daily attempts are left, nothing is counted here, so the play was covered by the bought
         // balance check.
-        if (ModelManager.Instance.bubbleState.Attempts > 0)
+        if (GameGlobals.gameState.bubbleState.Attempts > 0)
         {
-            ModelManager.Instance.bubbleState.Attempts--;
-            ModelManager.Instance.bubbleState.LastActivation = DateTime.Now.AddHours(24).ToBinary();
+            GameGlobals.gameState.bubbleState.Attempts--;
+            GameGlobals.gameState.bubbleState.LastActivation = DateTime.Now.AddHours(24).ToBinary();
         }
 
         this.UpdateLevelInterface(this.currentLevel);
@@ -320,7 +321,7 @@ public class MiniGameMenu : MonoBehaviour
     /// </summary>
     private void OnTargetHit()
     {
-        SoundManager.PlayEffect(this.effectAudios[RandomGenerator.Instance.Next(0, this.effectAudios.Count)]);
+        SoundManager.PlaySoundOneShot(this.effectAudios[RandomUtils.GetRandom().Next(0, this.effectAudios.Count)]);
     }
 
     /// <summary>
@@ -354,15 +355,15 @@ public class MiniGameMenu : MonoBehaviour
 
             if (attemptsCount % 15 == 0)
             {
-                SoundManager.PlayEffect("Audio/BubbleGame/Boll");
+                SoundManager.PlaySoundOneShot("Audio/BubbleGame/Boll");
             }
 
             // The winner sound plays once per game, and only when an earlier record above zero is
             // beaten.
-            if (!this.isBestResult && ModelManager.Instance != null && ModelManager.Instance.bubbleGameRecord > 0 && ModelManager.Instance.bubbleGameRecord < pointsScore)
+            if (!this.isBestResult && GameGlobals.gameState != null && GameGlobals.gameState.bubbleGameRecord > 0 && GameGlobals.gameState.bubbleGameRecord < pointsScore)
             {
                 this.isBestResult = true;
-                SoundManager.PlayEffect("Audio/BubbleGame/Winner02");
+                SoundManager.PlaySoundOneShot("Audio/BubbleGame/Winner02");
             }
         }
 
@@ -385,14 +386,14 @@ public class MiniGameMenu : MonoBehaviour
 
         // Catching an item hits the cat only while it is idle in STAY. The UI is blocked and the
         // roof moved to z = 0 until DiagonalClapFinish restores them.
-        if (gameStarted && !gamePause && DynamicEventsManager.Instance.CurrentEventState == DynamicEventsManager.EventState.STAY)
+        if (gameStarted && !gamePause && CatEventAudio.Instance().CurrentEventState == CatEventAudio.CatEvent.None)
         {
             // block interface
             blockUI.SetActive(true);
             roof.transform.localPosition = new Vector3(roof.transform.localPosition.x, roof.transform.localPosition.y, 0);
 
             // cat anim
-            DynamicEventsManager.Instance.Play(DynamicEventsManager.EventState.BROKEN, "clapHead2", false, this.DiagonalClapFinish);
+            CatEventAudio.Instance().Play(CatEventAudio.CatEvent.PlayWithCatHead, "clapHead2", false, this.DiagonalClapFinish);
         }
 
         this.OnTargetMiss();
@@ -423,15 +424,15 @@ public class MiniGameMenu : MonoBehaviour
         this.attemptsBubbles[attempts].gameObject.SetActive(false);
 
         this.ShowBubblesSplash(attemptsBubbles[attempts].transform.position);
-        SoundManager.PlayEffect("Audio/BubbleGame/No_OFF_A");
+        SoundManager.PlaySoundOneShot("Audio/BubbleGame/No_OFF_A");
         // Losing a life clears the field, so the remaining bubbles pop without scoring.
         this.RemoveBubbles();
 
         this.PlayBackgroundMusic("Audio/BubbleGame/S_Countrybumkin", false);
 
-        if (DynamicEventsManager.Instance.CurrentEventState == DynamicEventsManager.EventState.STAY)
+        if (CatEventAudio.Instance().CurrentEventState == CatEventAudio.CatEvent.None)
         {
-            DynamicEventsManager.Instance.Play(DynamicEventsManager.EventState.PULLOUT, string.Empty, true, this.OnAttemptWraspAnimationFinish);
+            CatEventAudio.Instance().Play(CatEventAudio.CatEvent.BubbleOutside, string.Empty, true, this.OnAttemptWraspAnimationFinish);
         }
     }
 
@@ -464,7 +465,7 @@ public class MiniGameMenu : MonoBehaviour
         attemptsCount = 0;
         pointsBubbleBursted = 0;
         
-        ModelManager.isCatHide = ModelManager.toBubbleGame = ModelManager.toItemGame = false;
+        GameGlobals.stateFlag1 = GameGlobals.stateFlag2 = GameGlobals.stateFlag3 = false;
 
         this.UpdateLevelInterface(this.currentLevel);
         // The record and the best level are saved after every level end, not only when the game
@@ -488,10 +489,10 @@ public class MiniGameMenu : MonoBehaviour
         tsn.AddOnFinished(() => { Destroy(tsn); });
         this.gameStarted = this.gamePause = false;
 
-        SoundManager.PlayEffect("Audio/BubbleGame/OFF");
-        DynamicEventsManager.Instance.Play(DynamicEventsManager.EventState.PAUSE, string.Empty, true, this.OnAnimationPauseFinish);
+        SoundManager.PlaySoundOneShot("Audio/BubbleGame/OFF");
+        CatEventAudio.Instance().Play(CatEventAudio.CatEvent.HideBubbleDevices, string.Empty, true, this.OnAnimationPauseFinish);
 
-        SoundManager.StopBgMusic();
+        SoundManager.StopBackgroundSound();
         this.UpdateBtnPlayState();
         this.ServeScore();
     }
@@ -527,15 +528,15 @@ public class MiniGameMenu : MonoBehaviour
             });
 
             this.PlayBackgroundMusic("Audio/BubbleGame/Loop2", false);
-            SoundManager.PlayEffect("Audio/BubbleGame/Winner01");
-            DynamicEventsManager.Instance.Play(DynamicEventsManager.EventState.WATCHING, string.Empty, true, this.OnAnimationWinInternalFinishEvent);
+            SoundManager.PlaySoundOneShot("Audio/BubbleGame/Winner01");
+            CatEventAudio.Instance().Play(CatEventAudio.CatEvent.LevelUp, string.Empty, true, this.OnAnimationWinInternalFinishEvent);
         }
         else
         {
             this.gameStarted = this.gamePause = false;
             this.labelInfo.gameObject.SetActive(true);
             this.labelInfo.text = Localization.Get("bubbleGameYouWin");
-            DynamicEventsManager.Instance.Play(DynamicEventsManager.EventState.PAUSE, string.Empty, true, this.OnAnimationWinFinish);
+            CatEventAudio.Instance().Play(CatEventAudio.CatEvent.HideBubbleDevices, string.Empty, true, this.OnAnimationWinFinish);
         }
     }
 
@@ -547,11 +548,11 @@ public class MiniGameMenu : MonoBehaviour
         this.BurnWindow();
         if (this.gamePause)
         {
-            DynamicEventsManager.Instance.Play(DynamicEventsManager.EventState.PAUSE, string.Empty, true, this.OnBtnClickBackFinish);
+            CatEventAudio.Instance().Play(CatEventAudio.CatEvent.HideBubbleDevices, string.Empty, true, this.OnBtnClickBackFinish);
         }
         else
         {
-            ModelManager.isCatHide = false;
+            GameGlobals.stateFlag1 = false;
             World3D.Instance.catModel.GetComponent<Animation>().CrossFade("pushBubble");
         }
 
@@ -563,7 +564,7 @@ public class MiniGameMenu : MonoBehaviour
     /// </summary>
     private void DiagonalAnimationFinish()
     {
-        ModelManager.isCatHide = false;
+        GameGlobals.stateFlag1 = false;
         World3D.Instance.bottle.GetComponent<Renderer>().enabled = false;
         World3D.Instance.stick.GetComponent<Renderer>().enabled = false;
     }
@@ -573,7 +574,7 @@ public class MiniGameMenu : MonoBehaviour
     /// </summary>
     private void OnBtnClickBackFinish()
     {
-        ModelManager.isCatHide = false;
+        GameGlobals.stateFlag1 = false;
         World3D.Instance.bottle.GetComponent<Renderer>().enabled = false;
         World3D.Instance.stick.GetComponent<Renderer>().enabled = false;
     }
@@ -583,7 +584,7 @@ public class MiniGameMenu : MonoBehaviour
     /// </summary>
     private void OnBtnClickBackAnimationFinish()
     {
-        ModelManager.isCatHide = false;
+        GameGlobals.stateFlag1 = false;
         World3D.Instance.bottle.GetComponent<Renderer>().enabled = false;
         World3D.Instance.stick.GetComponent<Renderer>().enabled = false;
     }
@@ -593,11 +594,11 @@ public class MiniGameMenu : MonoBehaviour
     /// </summary>
     private void OnAnimationPauseFinish()
     {
-        ModelManager.isCatHide = false;
+        GameGlobals.stateFlag1 = false;
         World3D.Instance.bottle.GetComponent<Renderer>().enabled = false;
         World3D.Instance.stick.GetComponent<Renderer>().enabled = false;
 
-        DynamicEventsManager.Instance.Play(DynamicEventsManager.EventState.CRY, string.Empty, true);
+        CatEventAudio.Instance().Play(CatEventAudio.CatEvent.LevelLose, string.Empty, true);
     }
 
     /// <summary>
@@ -605,7 +606,7 @@ public class MiniGameMenu : MonoBehaviour
     /// </summary>
     private void OnAttemptWraspAnimationFinish()
     {
-        ModelManager.isCatHide = false;
+        GameGlobals.stateFlag1 = false;
         World3D.Instance.catModel.GetComponent<Animation>().CrossFade("pushBubble");
     }
 
@@ -614,7 +615,7 @@ public class MiniGameMenu : MonoBehaviour
     /// </summary>
     private void OnAnimationWinInternalFinishEvent()
     {
-        ModelManager.isCatHide = false;
+        GameGlobals.stateFlag1 = false;
         World3D.Instance.catModel.GetComponent<Animation>().CrossFade("pushBubble");
     }
 
@@ -623,11 +624,11 @@ public class MiniGameMenu : MonoBehaviour
     /// </summary>
     private void OnAnimationWinFinish()
     {
-        ModelManager.isCatHide = false;
+        GameGlobals.stateFlag1 = false;
         World3D.Instance.bottle.GetComponent<Renderer>().enabled = false;
         World3D.Instance.stick.GetComponent<Renderer>().enabled = false;
 
-        DynamicEventsManager.Instance.Play(DynamicEventsManager.EventState.LAUGH, string.Empty, true);
+        CatEventAudio.Instance().Play(CatEventAudio.CatEvent.WinGame, string.Empty, true);
         this.ServeScore();
     }
 
@@ -637,7 +638,7 @@ public class MiniGameMenu : MonoBehaviour
     private void ServeScore()
     {
         // A copy is sorted so the saved table keeps its own order.
-        List<BubbleRecord> records = ModelManager.Instance.topTable != null ? new List<BubbleRecord>(ModelManager.Instance.topTable) : new List<BubbleRecord>();
+        List<BubbleRecord> records = GameGlobals.gameState.topTable != null ? new List<BubbleRecord>(GameGlobals.gameState.topTable) : new List<BubbleRecord>();
 
         // sort
         records.Sort(OnSortMethod);
@@ -684,15 +685,15 @@ public class MiniGameMenu : MonoBehaviour
     /// </summary>
     private void UpdateBestResult()
     {
-        if (ModelManager.Instance != null && ModelManager.Instance.bubbleGameRecord < pointsScore)
+        if (GameGlobals.gameState != null && GameGlobals.gameState.bubbleGameRecord < pointsScore)
         {
-            ModelManager.Instance.bubbleGameRecord = pointsScore;
-            this.labelRecord.text = string.Format(Localization.Get("bubbleGameRecord"), ModelManager.Instance.bubbleGameRecord);
+            GameGlobals.gameState.bubbleGameRecord = pointsScore;
+            this.labelRecord.text = string.Format(Localization.Get("bubbleGameRecord"), GameGlobals.gameState.bubbleGameRecord);
         }
 
-        if (ModelManager.Instance != null && ModelManager.Instance.bubbleGameBestLevel < currentLevel)
+        if (GameGlobals.gameState != null && GameGlobals.gameState.bubbleGameBestLevel < currentLevel)
         {
-            ModelManager.Instance.bubbleGameBestLevel = currentLevel;
+            GameGlobals.gameState.bubbleGameBestLevel = currentLevel;
         }
     }
 
@@ -777,15 +778,15 @@ public class MiniGameMenu : MonoBehaviour
     {
         // Bubbles spawn only while the cat is idle or narrating, and only after the spawn timer
         // has passed.
-        if ((DynamicEventsManager.Instance.CurrentEventState != DynamicEventsManager.EventState.STAY
-            && DynamicEventsManager.Instance.CurrentEventState != DynamicEventsManager.EventState.NARRATION) || DateTime.Now < this.momentAngleBurn)
+        if ((CatEventAudio.Instance().CurrentEventState != CatEventAudio.CatEvent.None
+            && CatEventAudio.Instance().CurrentEventState != CatEventAudio.CatEvent.BubbleGameIdle) || DateTime.Now < this.momentAngleBurn)
         {
             return;
         }
 
         // burnAngle resets while the cat is visible, so each new burst starts with the full push
         // of 5.
-        if (!ModelManager.isCatHide)
+        if (!GameGlobals.stateFlag1)
         {
             burnAngle = 5;
             return;
@@ -810,8 +811,8 @@ public class MiniGameMenu : MonoBehaviour
         bubble.SpeedX = baseSpeed;
         bubble.SpeedY = baseSpeed;
 
-        bubble.AngelX = RandomGenerator.Instance.Next(-angle, angle);
-        bubble.AngelY = RandomGenerator.Instance.Next(-angle, angle);
+        bubble.AngelX = RandomUtils.GetRandom().Next(-angle, angle);
+        bubble.AngelY = RandomUtils.GetRandom().Next(-angle, angle);
         bubble.Impule = new Vector3(this.burnAngle, this.burnAngle, 0);
 
         // The spawn interval falls with level. Level 1 gives 30 / 20 = 1.5 s, and level 10 gives
@@ -821,7 +822,7 @@ public class MiniGameMenu : MonoBehaviour
         this.burnAngle -= seconds;
 
         // This flag is set when the next bubble is more than 3 s away.
-        ModelManager.toBubbleGame = momentAngleBurn.Subtract(DateTime.Now).TotalSeconds > 3;
+        GameGlobals.stateFlag2 = momentAngleBurn.Subtract(DateTime.Now).TotalSeconds > 3;
         this.ShowBubblesSplash(World3D.Instance.bubbleSpawnPoint.transform.position);
     }
 
@@ -835,13 +836,13 @@ public class MiniGameMenu : MonoBehaviour
             return;
         }
 
-        GameObject item = NGUITools.AddChild(gameObject, itemsPrefab[RandomGenerator.Instance.Next(0, itemsPrefab.Count)]);
+        GameObject item = NGUITools.AddChild(gameObject, itemsPrefab[RandomUtils.GetRandom().Next(0, itemsPrefab.Count)]);
         item.GetComponentInChildren<Item>().SetData(() => { OnItemDestroy(item); });
         items.Add(item);
 
         Vector2 force = (Vector2)Vector3.one;
         item.GetComponent<Rigidbody2D>().AddForce(force, UnityEngine.ForceMode2D.Impulse);
-        item.GetComponent<Rigidbody2D>().AddTorque(RandomGenerator.Instance.Next(-10, 10));
+        item.GetComponent<Rigidbody2D>().AddTorque(RandomUtils.GetRandom().Next(-10, 10));
 
         float minMs = 3000;
         // Item spacing is (20 − level) × 3 s, held at a minimum of 3 s. Level 5 gives 45 s, and
@@ -859,10 +860,10 @@ public class MiniGameMenu : MonoBehaviour
     /// </summary>
     private void CheckMissedBubbleTarget()
     {
-        if (ModelManager.toItemGame)
+        if (GameGlobals.stateFlag3)
         {
             this.ShowBubblesSplash(World3D.Instance.bubbleSpawnPoint.transform.position);
-            ModelManager.toItemGame = false;
+            GameGlobals.stateFlag3 = false;
         }
 
         if (bubbles.Count == 0)
@@ -980,7 +981,7 @@ public class MiniGameMenu : MonoBehaviour
             return;
         }
 
-        if (SoundManager.IsMusicOn() && !SoundManager.IsPlayBg())
+        if (SoundManager.IsSoundSourceEnabled() && !SoundManager.IsSoundSourcePlaying())
         {
             this.PlayBackgroundMusic("Audio/BubbleGame/LoopMain", true);
         }
@@ -993,7 +994,7 @@ public class MiniGameMenu : MonoBehaviour
     {
         // Narration runs only when no game is active or the game is paused, and only while the cat
         // is in STAY.
-        if (this.gameStarted && !this.gamePause || DynamicEventsManager.Instance.CurrentEventState != DynamicEventsManager.EventState.STAY)
+        if (this.gameStarted && !this.gamePause || CatEventAudio.Instance().CurrentEventState != CatEventAudio.CatEvent.None)
         {
             return;
         }
@@ -1009,7 +1010,7 @@ public class MiniGameMenu : MonoBehaviour
         // Narration lets bubbles spawn again at once, so the cat blows them while idle.
         this.momentAngleBurn = DateTime.Now;
 
-        DynamicEventsManager.Instance.Play(DynamicEventsManager.EventState.NARRATION, string.Empty, true, this.DiagonalAnimationFinish);
+        CatEventAudio.Instance().Play(CatEventAudio.CatEvent.BubbleGameIdle, string.Empty, true, this.DiagonalAnimationFinish);
     }
 
     /// <summary>
@@ -1018,7 +1019,7 @@ public class MiniGameMenu : MonoBehaviour
     private void UpdateNarrationTimeDelay()
     {
         // The next narration comes 30 to 59 seconds later.
-        this.nextNarration = DateTime.Now.AddSeconds(RandomGenerator.Instance.Next(30, 60));
+        this.nextNarration = DateTime.Now.AddSeconds(RandomUtils.GetRandom().Next(30, 60));
     }
 
     /// <summary>
@@ -1027,15 +1028,15 @@ public class MiniGameMenu : MonoBehaviour
     /// <param name="path">Path.</param>
     private void PlayBackgroundMusic(string path, bool loop)
     {
-        if (!SoundManager.IsMusicOn())
+        if (!SoundManager.IsSoundSourceEnabled())
         {
             return;
         }
 
-        SoundManager.Instance.soundSource.loop = loop;
+        SoundManager.instance.soundSource.loop = loop;
 
         AudioClip bg = (AudioClip)Resources.Load(path);
-        SoundManager.PlayBackground(bg);
+        SoundManager.PlayBackgroundSound(bg);
     }
 
     /// <summary>
@@ -1116,17 +1117,17 @@ public class MiniGameMenu : MonoBehaviour
     /// <param name="name">Name.</param>
     private void SaveRecord(string name)
     {
-        if (ModelManager.Instance.topTable == null)
+        if (GameGlobals.gameState.topTable == null)
         {
-            ModelManager.Instance.topTable = new List<BubbleRecord>();
+            GameGlobals.gameState.topTable = new List<BubbleRecord>();
         }
 
         currentBubbleRecord = new BubbleRecord(name, this.pointsScore);
 
         // The full list is kept unsorted and uncut. Sorting and the top ten are applied only when
         // the table is shown.
-        ModelManager.Instance.topTable.Add(currentBubbleRecord);
-        MiniGameTopTableMenu.Show(ModelManager.Instance.topTable, currentBubbleRecord);
+        GameGlobals.gameState.topTable.Add(currentBubbleRecord);
+        MiniGameTopTableMenu.Show(GameGlobals.gameState.topTable, currentBubbleRecord);
     }
 
     #endregion

@@ -56,7 +56,7 @@ public class MiniGamePurchaseMenu : MonoBehaviour
         {
             // If the purchase call throws, the preloader is hidden so the screen is not left
             // blocked. Otherwise the preloader stays on screen here.
-            PreloaderMenu.Hidde();
+            PreloaderMenu.Hide();
         }
     }
 

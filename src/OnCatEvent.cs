@@ -34,11 +34,11 @@ public void HideBubbleDevices(){
 }
 
 public void AllowPushBubble(){
-	얓.hh=true;
+	GameGlobals.stateFlag1=true;
 }
 
 public void DisallowPushBubble(){
-	얓.hh=false;
+	GameGlobals.stateFlag1=false;
 }
 
 public void StartPushBubble(){
@@ -49,13 +49,13 @@ public void StartPushBubble(){
 /// CrossFadeQueued waits for hideBubbleBottle to finish, then blends into default over 0.5 s.
 /// </summary>
 public void EndOfPushBubble(){
-	if(얓.hi){
+	if(GameGlobals.stateFlag2){
 		GetComponent<Animation>().CrossFade("hideBubbleBottle");
 		GetComponent<Animation>().CrossFadeQueued("default", 0.5f);
 	}
 }
 
 public void AllowBubbleSplashForPipeDevice(){
-	얓.hj=true;
+	GameGlobals.stateFlag3=true;
 }
 }

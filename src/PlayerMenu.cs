@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using 열;
 
 public class PlayerMenu : MonoBehaviour
 {
@@ -45,8 +46,8 @@ public class PlayerMenu : MonoBehaviour
 
 	void Awake()
 	{
-		SoundManager.OnPlaybackStarted += OnPlaybackStarted;
-		SoundManager.OnPlaybackFinished += OnPlaybackFinished;
+		SoundManager.OnPlayTime += OnPlaybackStarted;
+		SoundManager.OnVoiceComplete += OnPlaybackFinished;
 		musicSlider.onDragFinished = OnMusicSliderDraged; 
 		blockUI.SetActive(false);
 		btnSpeaker.SetActive(false);
@@ -57,8 +58,8 @@ public class PlayerMenu : MonoBehaviour
 	{
 		// Track indices start at 1, so the list lookups here and in SetData assume GetTrackList()
 		// is indexed by that same 1-based number.
-		SetData(currentTrack, PlaylistData.GetTrackList()[currentTrack]);
-		MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_QUIET);
+		SetData(currentTrack, TrackList.GetTracks()[currentTrack]);
+		CatEventAudio.Instance().Play(CatEventAudio.CatEvent.Hello, string.Empty, true);
 		Show(true);
 	}
 
@@ -69,31 +70,31 @@ public class PlayerMenu : MonoBehaviour
 
 		// The highlight background is hidden every frame while music is stopped or the slider is
 		// held; only GetText turns it back on, and only when a lyric line is non-empty.
-		if(!SoundManager.IsMusicPlaying() || musicSliderState.isPressed) 
+		if(!SoundManager.IsMusicSourcePlaying() || musicSliderState.isPressed) 
 			SetKaraokeBgVisibility(false);
 			
 		// While the slider is held, playback follows the thumb each frame; otherwise the thumb
 		// follows playback, e.g. 45 s into a 180 s clip gives a value of 0.25.
 		if(musicSliderState.isPressed == false)
-			musicSlider.value = SoundManager.GetMusicTime() / music.length;
+			musicSlider.value = SoundManager.GetBackgroundMusicTime() / music.length;
 		else
-			SoundManager.PlayMusic(musicSlider.value * music.length);
+			SoundManager.SetBackgroundMusicTime(musicSlider.value * music.length);
 
-        this.uiKaraokeBlockBg.gameObject.SetActive(SoundManager.IsMusicPlaying());
-        btnBackgroundMusic.SetActive(!SoundManager.IsMusicPlaying());
+        this.uiKaraokeBlockBg.gameObject.SetActive(SoundManager.IsMusicSourcePlaying());
+        btnBackgroundMusic.SetActive(!SoundManager.IsMusicSourcePlaying());
 
-		labelCount.text = String.Format("{0}/{1}", currentTrack, PlaylistData.GetTrackList().Count);
+		labelCount.text = String.Format("{0}/{1}", currentTrack, TrackList.GetTracks().Count);
 
-        timeLabel.text = String.Format("{0}", FormatTime(SoundManager.GetMusicTime()));
+        timeLabel.text = String.Format("{0}", FormatTime(SoundManager.GetBackgroundMusicTime()));
 
         // Dragging the seek bar clears the lyrics and idles the mouth, so stale highlight text is
         // not shown at the new position.
-        if (SoundManager.IsMusicPlaying() && musicSliderState.isPressed)
+        if (SoundManager.IsMusicSourcePlaying() && musicSliderState.isPressed)
         {
             labelText1.text = labelText2.text = string.Empty;
             PlayDefaultAnimation();
         }
-        else if (SoundManager.IsMusicPlaying() && !musicSliderState.isPressed)
+        else if (SoundManager.IsMusicSourcePlaying() && !musicSliderState.isPressed)
         {
             RunTextAnimation();
         }
@@ -101,8 +102,8 @@ public class PlayerMenu : MonoBehaviour
 
 	void OnDestroy()
 	{
-		SoundManager.OnPlaybackStarted -= OnPlaybackStarted;
-		SoundManager.OnPlaybackFinished -= OnPlaybackFinished;
+		SoundManager.OnPlayTime -= OnPlaybackStarted;
+		SoundManager.OnVoiceComplete -= OnPlaybackFinished;
 	}
 
     /// <summary>
@@ -165,8 +166,8 @@ public class PlayerMenu : MonoBehaviour
     public void OnBtnClickToast()
     {
         Debug.Log("OnBtnClickToast");
-        MouthController.GetInstance().StopInterrupt();
-        MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_TOAST);
+        CatEventAudio.Instance().StopInterrupt();
+        CatEventAudio.Instance().Play(CatEventAudio.CatEvent.Toasts, string.Empty, true);
     }
 
 	public void OnBtnClickBubbles()
@@ -175,9 +176,9 @@ public class PlayerMenu : MonoBehaviour
 		
 		// Music, recording and voice playback are all stopped before switching to the mini game,
 		// so nothing keeps playing behind it.
-		if(SoundManager.IsMusicPlaying())
+		if(SoundManager.IsMusicSourcePlaying())
 		{
-			SoundManager.PauseMusic();
+			SoundManager.PauseBackgroundMusic();
             this.playButtonIcon.spriteName = this.btnPlayIcon;
             labelText1.text = labelText2.text = string.Empty;
 		}
@@ -188,12 +189,12 @@ public class PlayerMenu : MonoBehaviour
 			this.btnSpeaker.SetActive(true);
 			this.btnSpeakerIcon.spriteName = "btnSpeakerOff";
 			this.btnMicrophoneIcon.spriteName = "btnMicOff";
-			MicrophoneKaraoke.GetInstance().StopRecordingVoice();
+			VoiceRecorder.Instance().StopRecordingVoice();
 		}
 		
-		if(SoundManager.IsVoicePlaying())
+		if(SoundManager.IsVoiceSourcePlaying())
 		{
-			SoundManager.PauseVoice();
+			SoundManager.StopVoice();
 			this.btnSpeaker.SetActive(true);
             this.btnSpeakerIcon.spriteName = "btnSpeakerOff";
 		}
@@ -227,15 +228,15 @@ public class PlayerMenu : MonoBehaviour
 	{
 		Debug.Log("OnBtnClickPlayVoice");
 		 
-		if(!SoundManager.IsVoicePlaying())
+		if(!SoundManager.IsVoiceSourcePlaying())
 		{
-			SoundManager.PlayVoice(MicrophoneKaraoke.GetInstance().RecordedAudioClip);
+			SoundManager.PlayVoice(VoiceRecorder.Instance().RecordedClip);
 			
 			this.btnSpeakerIcon.spriteName = "btnSpeakerOn";
 		}
 		else
 		{
-			SoundManager.PauseVoice();
+			SoundManager.StopVoice();
 			
 			this.btnSpeakerIcon.spriteName = "btnSpeakerOff";
 		}
@@ -245,16 +246,16 @@ public class PlayerMenu : MonoBehaviour
 	{
 		// Music and background music are kept exclusive, and the recorded voice is paused before
 		// the song starts.
-		if(!SoundManager.IsMusicPlaying())
+		if(!SoundManager.IsMusicSourcePlaying())
 		{
             this.mainScreen.StopBackgroundMusic();
 
-            SoundManager.PauseVoice();
+            SoundManager.StopVoice();
 
             this.btnSpeaker.SetActive(false);
 			this.btnSpeakerIcon.spriteName = "btnSpeakerOff";
 			
-			SoundManager.PlayMusic();
+			SoundManager.PlayBackGroundMusic();
 			
             this.playButtonIcon.spriteName = this.btnPauseIcon;
 
@@ -264,9 +265,9 @@ public class PlayerMenu : MonoBehaviour
 		else
 		{
 			// The speaker button appears on pause only once a finished recording exists.
-			this.btnSpeaker.SetActive(MicrophoneKaraoke.GetInstance().RecordedAudioClip != null && !MicrophoneKaraoke.GetInstance().IsRecording);
+			this.btnSpeaker.SetActive(VoiceRecorder.Instance().RecordedClip != null && !VoiceRecorder.Instance().IsRecording);
 			
-			SoundManager.PauseMusic();
+			SoundManager.PauseBackgroundMusic();
 			
             this.playButtonIcon.spriteName = this.btnPlayIcon;
 
@@ -277,24 +278,24 @@ public class PlayerMenu : MonoBehaviour
 	
 	public void PlayKaraoke()
 	{
-        if(SoundManager.IsVoicePlaying())
+        if(SoundManager.IsVoiceSourcePlaying())
         {
-            SoundManager.PauseVoice();
+            SoundManager.StopVoice();
 
             this.btnSpeakerIcon.spriteName = "btnSpeakerOff";
         }
 
 		if(this.isRecordingVoice)
 		{
-            MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_CUT);
+            CatEventAudio.Instance().Play(CatEventAudio.CatEvent.SingWithCat, string.Empty, true);
 			this.btnSpeaker.SetActive (false);
-			MicrophoneKaraoke.GetInstance().StartRecordingVoice("record");
+			VoiceRecorder.Instance().StartRecordingVoice("record");
 		}
 		else
 		{
-			MicrophoneKaraoke.GetInstance().StopRecordingVoice();
+			VoiceRecorder.Instance().StopRecordingVoice();
 
-            this.btnSpeaker.SetActive(!SoundManager.IsMusicPlaying());
+            this.btnSpeaker.SetActive(!SoundManager.IsMusicSourcePlaying());
         }
 
 		// PlayNext reloads the current index, swapping in the clip that matches the new recording
@@ -306,9 +307,9 @@ public class PlayerMenu : MonoBehaviour
     {
         // Any position of one second or more restarts the current track; only at the very start
         // does it step back a track, with index 0 wrapping to 1.
-        if((int)SoundManager.GetMusicTime() > 0)
+        if((int)SoundManager.GetBackgroundMusicTime() > 0)
         {
-            SoundManager.PlayMusic(0);
+            SoundManager.SetBackgroundMusicTime(0);
         }
         else
         {
@@ -321,24 +322,24 @@ public class PlayerMenu : MonoBehaviour
     {
         // The position is reset before the playing state is read below, and that state decides
         // whether the new clip resumes.
-        SoundManager.PlayMusic(0);
+        SoundManager.SetBackgroundMusicTime(0);
 
         // Out-of-range indices fall back to 1; the index argument itself is not read, only
         // currentTrack.
-        currentTrack = (currentTrack < 1 || currentTrack > PlaylistData.GetTrackList().Count) ? 1 : currentTrack;
-		bool isPlaying  = SoundManager.IsMusicPlaying();
-		SetData(currentTrack, PlaylistData.GetTrackList()[currentTrack]);
+        currentTrack = (currentTrack < 1 || currentTrack > TrackList.GetTracks().Count) ? 1 : currentTrack;
+		bool isPlaying  = SoundManager.IsMusicSourcePlaying();
+		SetData(currentTrack, TrackList.GetTracks()[currentTrack]);
 		if(isPlaying)
-			SoundManager.PlayMusic();
+			SoundManager.PlayBackGroundMusic();
 	}
 
     public void Stop()
 	{
-		SoundManager.StopMusic();
+		SoundManager.StopBackgroundMusic();
         this.playButtonIcon.spriteName = this.btnPlayIcon;
 
 		musicSlider.value = 0;
-		SoundManager.PlayMusic(0);
+		SoundManager.SetBackgroundMusicTime(0);
 
         PlayDefaultAnimation();
 	}
@@ -347,7 +348,7 @@ public class PlayerMenu : MonoBehaviour
     {
         // Idle mouth animation runs only when no other mouth state is active, so touch reactions
         // are not cut off.
-        if (MouthController.GetInstance().CurrentState != MouthController.MouthState.MOUTH_QUIET)
+        if (CatEventAudio.Instance().CurrentState != CatEventAudio.PlayState.Stopped)
             return;
 
         World3D.Instance.catModel.GetComponent<Animation>()["mout1mute"].layer = 1;
@@ -393,21 +394,21 @@ public class PlayerMenu : MonoBehaviour
 		string karaokeVoice = string.Format("TrackInstrumental{0}{1}", Localization.language, delimiters[1]);
 		string track = this.isRecordingVoice ? karaokeVoice : regularVoice;
 		music = DLCManager.GetData<AudioClip>(track);
-        SoundManager.SetVoice(music);
+        SoundManager.SetBackgroundMusicClip(music);
         totalTimeLabel = this.FormatTime(music.length);
 
         // Lyric and animation timing is cleared before loading, so a track with no text file
         // leaves an empty list rather than the previous track's data.
-        BackgroundData.States.Data.Clear();
+        GameGlobals.clipsStates.Data.Clear();
 
-        var fileLoader = new DLCFileLoader();
+        var fileLoader = new GameStateStorage();
         // Timing always comes from the sung track's text file, even when the instrumental clip is
         // playing.
         var jsonData = fileLoader.readFileFromDLC<ClipsStates>(regularVoice + "Text");
         if (jsonData != null)
         {
-            BackgroundData.States.Data.AddRange(jsonData.Data);
-            foreach (var soundBackground in BackgroundData.States.Data)
+            GameGlobals.clipsStates.Data.AddRange(jsonData.Data);
+            foreach (var soundBackground in GameGlobals.clipsStates.Data)
             {
                 foreach (var clipLayer in soundBackground.ClipLayers)
 				{
@@ -432,10 +433,10 @@ public class PlayerMenu : MonoBehaviour
 
     private void RunTextAnimation()
     {
-        if(MouthController.GetInstance().CurrentState != MouthController.MouthState.MOUTH_QUIET)
+        if(CatEventAudio.Instance().CurrentState != CatEventAudio.PlayState.Stopped)
             return;
 
-        ClipsStates backgroundState = BackgroundData.States;
+        ClipsStates backgroundState = GameGlobals.clipsStates;
         // Only the first clip entry is used; this assumes SetData loaded at least one.
         ClipEntry soundBackground = backgroundState.Data[0];
 
@@ -448,7 +449,7 @@ public class PlayerMenu : MonoBehaviour
             for (int j = clipLayer.AnimationData.Count - 1; j >= 0; j--)
             {
                 AnimationStateOnAuidoClip animationOnAudioClipState = clipLayer.AnimationData[j];
-                if (SoundManager.GetMusicTime() < animationOnAudioClipState.AnimationStartTime)
+                if (SoundManager.GetBackgroundMusicTime() < animationOnAudioClipState.AnimationStartTime)
                     continue;
 
                 // If the latest started animation is already running, it is left alone instead of
@@ -463,11 +464,10 @@ public class PlayerMenu : MonoBehaviour
             }
         }
 
-        // The loop stops before index 0, so the first text entry is never chosen here.
-        for (int j = soundBackground.GetClipLayer(null).TextData.Count - 1; j > 0; j--)
+        for (int j = soundBackground.GetClipLayer(null).TextData.Count - 1; j >= 0; j--)
         {
             TextStateOnAuidoClip backgroundOnAudioClipState = soundBackground.GetClipLayer(null).TextData[j];
-            if (SoundManager.GetMusicTime() > backgroundOnAudioClipState.TextStartTime)
+            if (SoundManager.GetBackgroundMusicTime() > backgroundOnAudioClipState.TextStartTime)
             {
                 this.ShowOnScreenText(backgroundOnAudioClipState);
                 break;
@@ -494,7 +494,7 @@ public class PlayerMenu : MonoBehaviour
                 backgroundTextEndTime = backgroundTextStartTime + textData.Delay;
                 srtTime = srtTime + textData.Delay;
                 showedString = showedString + textData.Text;
-                if (SoundManager.GetMusicTime() >= backgroundTextStartTime && SoundManager.GetMusicTime() <= backgroundTextEndTime)
+                if (SoundManager.GetBackgroundMusicTime() >= backgroundTextStartTime && SoundManager.GetBackgroundMusicTime() <= backgroundTextEndTime)
                 {
                     visibility = true;
                     break;
@@ -506,7 +506,7 @@ public class PlayerMenu : MonoBehaviour
             if (visibility)
                 break;
         }
-        if (SoundManager.GetMusicTime() < backgroundOnAudioClipState.TextStartTime)
+        if (SoundManager.GetBackgroundMusicTime() < backgroundOnAudioClipState.TextStartTime)
             showedString = string.Empty;
 
         // The sung prefix is split at the same position as the line break in the full text, so
@@ -547,62 +547,62 @@ public class PlayerMenu : MonoBehaviour
 
     private void OnMusicSliderDraged()
     {
-        SoundManager.PlayMusic(musicSlider.value * music.length);
+        SoundManager.SetBackgroundMusicTime(musicSlider.value * music.length);
     }
 
     void OnRightPaw()
     {
-        MouthController.GetInstance().StopInterrupt();
-        MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_HAPPY_LOOP);
+        CatEventAudio.Instance().StopInterrupt();
+        CatEventAudio.Instance().Play(CatEventAudio.CatEvent.Paw, string.Empty, true);
     }
 
     void OnLefttPaw()
     {
-        MouthController.GetInstance().StopInterrupt();
+        CatEventAudio.Instance().StopInterrupt();
 		blockUI.SetActive(true);
 		roof.transform.localPosition = new Vector3(roof.transform.localPosition.x,roof.transform.localPosition.y, 0.0f);
         // The palm overlay and input blocker stay up until the animation callback closes them.
-        MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_CLAP_HEAD,  "clapHead2",  false, congratulationComplite);
+        CatEventAudio.Instance().Play(CatEventAudio.CatEvent.PlayWithCatHead,  "clapHead2",  false, congratulationComplite);
     }
     void OnTail()
     {
-        MouthController.GetInstance().StopInterrupt();
-        MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_LAUGH);
+        CatEventAudio.Instance().StopInterrupt();
+        CatEventAudio.Instance().Play(CatEventAudio.CatEvent.Laugh, string.Empty, true);
     }
 
     void OnRightLeg()
     {
-        MouthController.GetInstance().StopInterrupt();
-        MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_LAUGH);
+        CatEventAudio.Instance().StopInterrupt();
+        CatEventAudio.Instance().Play(CatEventAudio.CatEvent.Laugh, string.Empty, true);
     }
 
     void OnLeftLeg()
     {
-        MouthController.GetInstance().StopInterrupt();
-        MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_LAUGH);
+        CatEventAudio.Instance().StopInterrupt();
+        CatEventAudio.Instance().Play(CatEventAudio.CatEvent.Laugh, string.Empty, true);
     }
 
     void OnHead()
     {
-        MouthController.GetInstance().StopInterrupt();
+        CatEventAudio.Instance().StopInterrupt();
         // The first three head taps give the normal reaction; the fourth picks one of two at
         // random and resets the count.
         if (clapHeadCount > 0)
         {
-            MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_CLAP_HEAD, "clapHead", false);
+            CatEventAudio.Instance().Play(CatEventAudio.CatEvent.PlayWithCatHead, "clapHead", false);
             clapHeadCount--;
         }
         else
         {
-            if (Global.GetRandom().Next(0, 2) == 1)
+            if (RandomUtils.GetRandom().Next(0, 2) == 1)
             {
-                MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_CLAP_HEAD, "lica_ne_kasatjsja", false);
+                CatEventAudio.Instance().Play(CatEventAudio.CatEvent.PlayWithCatHead, "lica_ne_kasatjsja", false);
             }
             else
             {
                 blockUI.SetActive(true);
                 roof.transform.localPosition = new Vector3(roof.transform.localPosition.x, roof.transform.localPosition.y, 0.0f);
-                MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_CLAP_HEAD, "clapHead2", false, congratulationComplite);
+                CatEventAudio.Instance().Play(CatEventAudio.CatEvent.PlayWithCatHead, "clapHead2", false, congratulationComplite);
             }
             clapHeadCount = 3;
         }
@@ -610,8 +610,8 @@ public class PlayerMenu : MonoBehaviour
 
     void OnStomach()
     {
-        MouthController.GetInstance().StopInterrupt();
-        MouthController.GetInstance().Play(MouthController.MouthState.MOUTH_HAPPY_INTRO);
+        CatEventAudio.Instance().StopInterrupt();
+        CatEventAudio.Instance().Play(CatEventAudio.CatEvent.PlayWithCatBody, string.Empty, true);
     }
 
 	void congratulationComplite()
@@ -633,14 +633,14 @@ public class PlayerMenu : MonoBehaviour
         if (DateTime.Now < NextActionDate) return;
         UpdateNextActionDate();
         
-        if (SoundManager.IsMusicPlaying() || SoundManager.IsVoicePlaying() || MouthController.GetInstance().CurrentEventState != MouthController.MouthState.EAR_ANIMATION)
+        if (SoundManager.IsMusicSourcePlaying() || SoundManager.IsVoiceSourcePlaying() || CatEventAudio.Instance().CurrentEventState != CatEventAudio.CatEvent.None)
             return;
 
-        MouthController.GetInstance().Play(MouthController.MouthState.EAR_GLIDING);
+        CatEventAudio.Instance().Play(CatEventAudio.CatEvent.Idle, string.Empty, true);
     }
 
     void UpdateNextActionDate()
     {
-        NextActionDate = DateTime.Now.AddSeconds(Global.GetRandom().Next(20, 60));
+        NextActionDate = DateTime.Now.AddSeconds(RandomUtils.GetRandom().Next(20, 60));
     }
 }

@@ -37,6 +37,8 @@ public class SongsPurchaseMenu : MonoBehaviour
 
 	public void SetData()
 	{
+		StoreEvents.OnMarketPurchase += OnMarketPurchase;
+		StoreEvents.OnRestoreTransactionsFinished += OnRestoreTransactionsFinished;
 		UpdateChecks();
 	}
 
@@ -97,12 +99,12 @@ public class SongsPurchaseMenu : MonoBehaviour
 		{
 			// The preloader shown here is hidden only if BuyItem throws; on success something else
 			// must hide it.
-			PreloaderMenu.열();
+			PreloaderMenu.Show();
 			StoreInventory.BuyItem (songsPackItemId);
 		}
 		catch(Exception)
 		{
-			PreloaderMenu.얕();
+			PreloaderMenu.Hide();
 		}
 	}
 
@@ -127,6 +129,8 @@ public class SongsPurchaseMenu : MonoBehaviour
 
 	private void Close()
 	{
+		StoreEvents.OnMarketPurchase -= OnMarketPurchase;
+		StoreEvents.OnRestoreTransactionsFinished -= OnRestoreTransactionsFinished;
 		UnityEngine.Object.Destroy (this.gameObject);
 	}
 

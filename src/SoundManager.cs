@@ -151,9 +151,9 @@ public class SoundManager : MonoBehaviour
 		if (!this.catEventSource.enabled)
 			return;
 
-		if (global::열.엏.열().CurrentState == global::열.엏.엌.얕 && !this.catEventSource.isPlaying)
+		if (global::열.CatEventAudio.Instance().CurrentState == global::열.CatEventAudio.PlayState.Playing && !this.catEventSource.isPlaying)
 		{
-			global::열.엏.열().StopEvent();
+			global::열.CatEventAudio.Instance().StopEvent();
 		}
 	}
 

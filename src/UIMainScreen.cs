@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Advertisements;
 using Soomla.Store;
+using 열;
 
 public class UIMainScreen : MonoBehaviour
 {
@@ -19,10 +20,10 @@ public class UIMainScreen : MonoBehaviour
 		StoreEvents.OnMarketPurchaseCancelled += OnMarketPurchaseCancelled;
 		StoreEvents.OnGoodBalanceChanged += OnGoodBalanceChanged;
 
-        if (SoundManager.IsBacgroundMusicPlaying())
+        if (SoundManager.IsSoundSourcePlaying())
         {
-            SoundManager.EnableBackgroundMusic(false);
-            SoundManager.SetBackgroundMusic(null);
+            SoundManager.EnableSounds(false);
+            SoundManager.PlayBackgroundSound(null);
         }
 
         UpdateBacgroundMusicBtn();
@@ -87,14 +88,14 @@ public class UIMainScreen : MonoBehaviour
 	{
 		Debug.Log("OnBtnClickBackgroundMusic!");
 
-        SoundManager.PlayBackgroundMusic(!SoundManager.IsBacgroundMusicPlaying());
+        SoundManager.EnableSounds(!SoundManager.IsSoundSourcePlaying());
 
         this.UpdateBacgroundMusicBtn();
     }
 
 	public void StopBackgroundMusic()
 	{
-        SoundManager.PlayBackgroundMusic(false);
+        SoundManager.EnableSounds(false);
 
         this.UpdateBacgroundMusicBtn();
     }
@@ -102,7 +103,7 @@ public class UIMainScreen : MonoBehaviour
 	public void OnMarketPurchase(PurchasableVirtualItem pvi, string payload, Dictionary<string, string> extra)
 	{
 		UpdatePurchaseBtnStatus();
-        PlaylistData.UpdateTrackWithPurchase();
+        TrackList.Init();
         PreloaderMenu.Hide();        
     }
 
@@ -111,14 +112,14 @@ public class UIMainScreen : MonoBehaviour
         // A refund takes one unit back out of the local balance before the UI is refreshed.
         pvi.Take(1);
 		UpdatePurchaseBtnStatus();
-        PlaylistData.UpdateTrackWithPurchase();
+        TrackList.Init();
         PreloaderMenu.Hide();    
     }
 
 	public void OnRestoreTransactionsFinished(bool success)
 	{
         UpdatePurchaseBtnStatus();
-        PlaylistData.UpdateTrackWithPurchase();
+        TrackList.Init();
         PreloaderMenu.Hide();
     }
 
@@ -139,12 +140,12 @@ public class UIMainScreen : MonoBehaviour
 
 	public void OnGoodBalanceChanged(VirtualGood good, int balance, int amountAdded)
 	{
-        PlaylistData.UpdateTrackWithPurchase();
+        TrackList.Init();
     }
 
     void UpdateBacgroundMusicBtn()
     {
-        btnBackgroundMuiscIcon.spriteName = (SoundManager.IsBacgroundMusicPlaying()) ? "btnMusicOff" : "btnMusicOn";
+        btnBackgroundMuiscIcon.spriteName = (SoundManager.IsSoundSourcePlaying()) ? "btnMusicOff" : "btnMusicOn";
     }
 
     /// <summary>
@@ -157,7 +158,7 @@ public class UIMainScreen : MonoBehaviour
             return;
         }
 
-        DLCFileLoader.SaveFile(BackgroundData.Settings);
+        GameStateStorage.SaveState(GameGlobals.gameState);
     }
 
     void Update()
@@ -172,7 +173,7 @@ public class UIMainScreen : MonoBehaviour
 
     void PauseGuth()
     {
-        DLCFileLoader.SaveFile(BackgroundData.Settings);
+        GameStateStorage.SaveState(GameGlobals.gameState);
         StoreEvents.OnMarketPurchase -= OnMarketPurchase;
         StoreEvents.OnMarketRefund -= OnMarketRefund;
         StoreEvents.OnRestoreTransactionsFinished -= OnRestoreTransactionsFinished;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using 열;
 
 public class World3D : MonoBehaviour
 {
@@ -28,7 +29,7 @@ public class World3D : MonoBehaviour
     {
         // The last World3D to wake becomes the shared instance that the menus use.
         Instance = this;
-        Vector2 textureBounds = Global.PixelPerfectTextureSize(targetCamera);
+        Vector2 textureBounds = RandomUtils.GetCameraWorldSize(targetCamera);
         background.transform.localScale = new Vector3(textureBounds.x, textureBounds.y, background.transform.localScale.z);
 
         // Animations named with "mou" are limited to the jaw and listed bones, so mouth clips can

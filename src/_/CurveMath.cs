@@ -22,7 +22,7 @@ namespace 열{
 			var direction=UnityEngine.Vector3.Normalize(lineEnd-lineStart);
 			var projection=UnityEngine.Vector3.Dot(direction, point-lineStart);
 			var foot=lineStart+direction*projection;
-	 		return foot+(point-foot)*2;
+	 		return foot+(foot-point);
 		}
 	}
 }

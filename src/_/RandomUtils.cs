@@ -18,9 +18,8 @@ namespace 열
 
         public static int RandomSign()
         {
-            // Next(-10, 10) yields -10..9; eleven of twenty values are <= 0, so -1 comes up 55% of
-            // the time.
-            return s_random.Next(-10, 10) <= 0 ? -1 : 1;
+            // Next(-10, 10) yields -10..9, so ten of the twenty values give -1.
+            return s_random.Next(-10, 10) < 0 ? -1 : 1;
         }
 
         public static int RandomDirection()

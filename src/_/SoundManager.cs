@@ -53,7 +53,7 @@ set{currentClipEntry=value;}
 /// Play ignores it silently.
 /// </summary>
 public void Init(){
-	var reader=new 얅();
+	var reader=new GameStateStorage();
 	LoadClips(CatEventAudio.CatEvent.LevelUp, reader, "Audio/BubbleGame/LevelUp");
 	LoadClips(CatEventAudio.CatEvent.LevelLose, reader, "Audio/BubbleGame/LevelLoose");
 	LoadClips(CatEventAudio.CatEvent.WinGame, reader, "Audio/BubbleGame/WinGame");
@@ -122,8 +122,8 @@ public void Play(CatEvent eventState, string path, bool isRandom){
 CurrentClipEntry=clipEntry;
 
 
-		SoundManager.열().catEventSource.clip=audioClip;
-		SoundManager.열().catEventSource.Play();
+		SoundManager.instance.catEventSource.clip=audioClip;
+		SoundManager.instance.catEventSource.Play();
 	CurrentState=PlayState.Playing;
 
 }
@@ -132,11 +132,11 @@ public void StopInterrupt(){
 	CurrentEventState=CatEventAudio.CatEvent.None;
 	CurrentClipEntry=null;
 	CurrentState=CatEventAudio.PlayState.Stopped;
-	SoundManager.열().catEventSource.Stop();
-	SoundManager.열().catEventSource.time=0f;
-	SoundManager.열().catEventSource.clip=null;
+	SoundManager.instance.catEventSource.Stop();
+	SoundManager.instance.catEventSource.time=0f;
+	SoundManager.instance.catEventSource.clip=null;
 	onStop=null;
-World3D.iq.PlayDefaultAnimation();
+World3D.Instance.PlayDefaultAnimation();
 }
 public void StopEvent(){
 	// onStop is copied first because StopInterrupt clears it. The callback runs after the state
@@ -146,7 +146,7 @@ public void StopEvent(){
 	if(t!=null){t();
 	}
 }
-private void LoadClips(CatEventAudio.CatEvent eventState, 얅 reader, string file){ 				
+private void LoadClips(CatEventAudio.CatEvent eventState, GameStateStorage reader, string file){ 				
 		if(file==null){return;}
 		var getData=reader.readFileFromResource<ClipsStates>(file+"/"+templateName); if(getData==null || getData.Data.Count==0)return;getData.FolderPath=file;
 		// Dictionary.Add throws on a duplicate key, so each event may be loaded only once.
