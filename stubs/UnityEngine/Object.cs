@@ -184,7 +184,7 @@ namespace UnityEngine
                 bool engineType = t.Assembly == typeof(Component).Assembly;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (typeof(Delegate).IsAssignableFrom(f.FieldType) || (f.Attributes & FieldAttributes.NotSerialized) != 0) continue;
+                    if (typeof(Delegate).IsAssignableFrom(f.FieldType) || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     if (!engineType && !f.IsPublic) continue;
                     f.SetValue(this, remap(f.GetValue(source)));
                 }
