@@ -72,6 +72,7 @@ public static class Host
             ("Prefabs/Panels/MiniGamePurchaseMenu", typeof(MiniGamePurchaseMenu)), ("Prefabs/Panels/SongsPurchaseMenu", typeof(SongsPurchaseMenu)),
             ("Prefabs/Panels/MiniGameTopTableMenu", typeof(MiniGameTopTableMenu)) })
             Fill(Prefab(panel.Item1, typeof(UIWidget), panel.Item2).GetComponent(panel.Item2));
+        ((GameObject)Resources.Load("Prefabs/DownloadMenu")).GetComponent<DownloadMenu>().loadingContainer.AddComponent<UISprite>().spriteName = "loading";
         var topTable = ((GameObject)Resources.Load("Prefabs/Panels/MiniGameTopTableMenu")).GetComponent<MiniGameTopTableMenu>();
         for (int i = 1; i <= 10; i++) Fill(Child(topTable.grid.gameObject, "row" + i).AddComponent<MiniGameTopTableRecordRenderer>());
 

@@ -31,12 +31,16 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Each check of isDone copies one more file of the bundle into the cache, so progress moves frame by frame.</summary>
+    /// <summary>
+    /// A load takes at least one check of isDone; each further check copies one more file of the bundle into the
+    /// cache, so progress moves frame by frame.
+    /// </summary>
     public class WWW : IDisposable
     {
         private readonly string cacheFolder;
         private readonly string[] files = new string[0];
         private int copied;
+        private bool started;
         public string error { get; private set; }
         public AssetBundle assetBundle { get; private set; }
 
@@ -45,7 +49,7 @@ namespace UnityEngine
             cacheFolder = Caching.CachePath(url, version);
             if (!url.StartsWith("file://")) { error = "Only file:// URLs can be loaded: " + url; return; }
             string source = url.Substring("file://".Length);
-            if (Caching.IsVersionCached(url, version)) { assetBundle = new AssetBundle(cacheFolder); return; }
+            if (Caching.IsVersionCached(url, version)) return;
             if (!Directory.Exists(source)) { error = "Bundle not found: " + url; return; }
             files = Directory.GetFiles(source);
             Directory.CreateDirectory(cacheFolder);
@@ -58,6 +62,7 @@ namespace UnityEngine
             get
             {
                 if (error != null || assetBundle != null) return true;
+                if (!started) { started = true; return false; }
                 if (copied < files.Length)
                 {
                     File.Copy(files[copied], Path.Combine(cacheFolder, Path.GetFileName(files[copied])), true);

@@ -1,4 +1,4 @@
-// Stand-in for Unity's scene components (Camera, Renderer, SpriteRenderer, ParticleSystem, Rigidbody2D,
+// Stand-in for Unity's scene components (Camera, Renderer, SpriteRenderer, ParticleSystem and its renderer, Rigidbody2D,
 // Animation, AnimationState). Nothing is drawn or simulated beyond the state that the game reads back.
 using System;
 using System.Collections;
@@ -21,7 +21,11 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer { }
 
+    /// <summary>The particles' own renderer, which comes with a ParticleSystem as in Unity.</summary>
+    public class ParticleSystemRenderer : Renderer { }
+
     /// <summary>A played system stays alive for its duration in real time.</summary>
+    [RequireComponent(typeof(ParticleSystemRenderer))]
     public class ParticleSystem : Component
     {
         public float duration = 0.5f;
