@@ -221,6 +221,7 @@ namespace UnityEngine
         internal MonoBehaviour owner;
         internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool finished;
+        internal object wait;
     }
 
     public class YieldInstruction { }
@@ -397,16 +398,15 @@ namespace UnityEngine
             return c;
         }
 
-        private static readonly Dictionary<Coroutine, object> waits = new Dictionary<Coroutine, object>();
-
         private static void Step(Coroutine c)
         {
-            if (waits.TryGetValue(c, out var wait))
+            var wait = c.wait;
+            if (wait != null)
             {
                 if (wait is float until && Time.time < until) return;
                 if (wait is WWW www && !www.isDone) return;
                 if (wait is Coroutine inner && !inner.finished) return;
-                waits.Remove(c);
+                c.wait = null;
             }
             while (c.stack.Count > 0)
             {
@@ -414,8 +414,8 @@ namespace UnityEngine
                 if (!top.MoveNext()) { c.stack.Pop(); continue; }
                 var y = top.Current;
                 if (y is IEnumerator nested) { c.stack.Push(nested); continue; }
-                if (y is WaitForSeconds w) waits[c] = Time.time + w.seconds;
-                else if (y is WWW || y is Coroutine) waits[c] = y;
+                if (y is WaitForSeconds w) c.wait = Time.time + w.seconds;
+                else if (y is WWW || y is Coroutine) c.wait = y;
                 return;
             }
             c.finished = true;
@@ -465,7 +465,6 @@ namespace UnityEngine
             foreach (var pair in map)
                 if (pair.Key is Component sc) ((Component)pair.Value).CopyFrom(sc, v => Remap(v, map));
             copy.name = sourceRoot.name + (parent == null ? "(Clone)" : "");
-            if (parent != null) copy.name = sourceRoot.name;
             AwakeTree(copy);
             return original is Component ? map[original] : copy;
         }
