@@ -107,4 +107,11 @@ public class MiniGamePurchaseMenu : MonoBehaviour
 
         GameObject.Destroy(this.gameObject);
     }
+
+    void OnDestroy()
+    {
+        // A popup destroyed with its parent, not by its own close paths, lets go of the events too.
+        StoreEvents.OnMarketPurchase -= OnMarketPurchase;
+        StoreEvents.OnRestoreTransactionsFinished -= OnRestoreTransactionsFinished;
+    }
 }

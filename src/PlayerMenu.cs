@@ -437,7 +437,9 @@ public class PlayerMenu : MonoBehaviour
             return;
 
         ClipsStates backgroundState = GameGlobals.clipsStates;
-        // Only the first clip entry is used; this assumes SetData loaded at least one.
+        // Only the first clip entry is used; a track with no text file has none to show.
+        if (backgroundState.Data.Count == 0)
+            return;
         ClipEntry soundBackground = backgroundState.Data[0];
 
         for (int i = 0; i < soundBackground.ClipLayers.Count; i++)

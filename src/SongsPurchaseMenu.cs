@@ -134,6 +134,13 @@ public class SongsPurchaseMenu : MonoBehaviour
 		UnityEngine.Object.Destroy (this.gameObject);
 	}
 
+	void OnDestroy()
+	{
+		// A popup destroyed with its parent, not by Close, lets go of the events too.
+		StoreEvents.OnMarketPurchase -= OnMarketPurchase;
+		StoreEvents.OnRestoreTransactionsFinished -= OnRestoreTransactionsFinished;
+	}
+
 	private void FixedUpdate()
 	{
 		// Polls store balances every fixed step so the UI also reflects purchases completed

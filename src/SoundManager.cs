@@ -176,7 +176,9 @@ public class SoundManager : MonoBehaviour
 
 	public static void PlayBackgroundSound(AudioClip clip = null)
 	{
-		// With no clip, the first background clip is used; an empty array throws here.
+		// With no clip, the first background clip is used; a manager made with none plays nothing.
+		if (clip == null && (instance.backgroundAudioClips == null || instance.backgroundAudioClips.Length == 0))
+			return;
 		instance.soundSource.clip = clip ?? instance.backgroundAudioClips[0];
 		instance.soundSource.Play();
 	}

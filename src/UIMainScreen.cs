@@ -180,7 +180,20 @@ public class UIMainScreen : MonoBehaviour
         StoreEvents.OnBillingNotSupported -= OnBillingNotSupported;
         StoreEvents.OnUnexpectedErrorInStore -= OnUnexpectedErrorInStore;
         StoreEvents.OnMarketPurchaseCancelled -= OnMarketPurchaseCancelled;
+        StoreEvents.OnGoodBalanceChanged -= OnGoodBalanceChanged;
 
         SoomlaStore.StopIabServiceInBg();
+    }
+
+    void OnDestroy()
+    {
+        // A screen destroyed without quitting lets go of the store events too.
+        StoreEvents.OnMarketPurchase -= OnMarketPurchase;
+        StoreEvents.OnMarketRefund -= OnMarketRefund;
+        StoreEvents.OnRestoreTransactionsFinished -= OnRestoreTransactionsFinished;
+        StoreEvents.OnBillingNotSupported -= OnBillingNotSupported;
+        StoreEvents.OnUnexpectedErrorInStore -= OnUnexpectedErrorInStore;
+        StoreEvents.OnMarketPurchaseCancelled -= OnMarketPurchaseCancelled;
+        StoreEvents.OnGoodBalanceChanged -= OnGoodBalanceChanged;
     }
 }

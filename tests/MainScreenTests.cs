@@ -94,10 +94,11 @@ public class MainScreenTests
     [Fact]
     public void StoreEventsRefreshTheMainScreenAndHideThePreloader()
     {
-        // Screens of earlier scenes stay subscribed and would hide the preloader too.
-        foreach (var f in typeof(StoreEvents).GetFields()) f.SetValue(null, null);
         using (var scene = new Scene())
         {
+            scene.Start(); // a new scene: the screen of the one before lets go of the store's events
+            foreach (var f in typeof(StoreEvents).GetFields())
+                Assert.DoesNotContain(((Delegate)f.GetValue(null))?.GetInvocationList() ?? new Delegate[0], d => d.Target is UnityEngine.Object o && o == null);
             var pack = PurchasePackAssets.SONGS_ALL_PACKS;
             var button = Scene.Find<UIMainScreen>().btnPurchase;
             StoreEvents.OnGoodBalanceChanged = null; // so that only the events under test refresh the track list

@@ -122,6 +122,12 @@ public class PartsTests
         {
             using (var scene = new Scene())
             {
+                // with none in the scene, the first use makes a SoundManager, one with no background clip
+                scene.WaitFor(() => CatEventAudio.Instance().CurrentState == CatEventAudio.PlayState.Stopped);
+                StandInPlayer.Reset();
+                SoundManager.EnableSounds(true);
+                scene.Run("wait 0");
+                scene.Start();
                 var clip = AudioClip.Create("short", 800, 1, 8000, false, false);
                 SoundManager.SetBackgroundMusicClip(clip);
                 SoundManager.PlayBackGroundMusic();

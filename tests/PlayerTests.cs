@@ -52,6 +52,9 @@ public class PlayerTests
             Assert.Contains("timeLabel: 0:00", shown);
             Assert.Contains("[btnPlay]", shown);
             Assert.Equal(0f, P.musicSlider.value);
+            GameGlobals.clipsStates.Data.Clear(); // as a track with no lyric file leaves it: it plays, with no error
+            scene.Run(B + "Play", "wait 0.3");
+            Assert.InRange(T, 0.3f, 0.5f);
         }
     }
 

@@ -169,18 +169,18 @@ public class VoiceRecorder{
 
 		public bool IsRecording{
 				// Must use the same device name as Start and End.
-				get{return Microphone.IsRecording("Built-in Microphone");}
+				get{return Microphone.IsRecording(null);}
 		}
 
 		public void StartRecordingVoice(string name){
 			RecordedClip=null;
 			// Records up to 300 seconds at 44100 Hz without looping.
-			RecordedClip=Microphone.Start("Built-in Microphone", false, 300, 44100);
+			RecordedClip=Microphone.Start(null, false, 300, 44100);
 			RecordStartTime=DateTime.Now;
 		}
 
 		public void StopRecordingVoice(){
-			Microphone.End("Built-in Microphone");
+			Microphone.End(null);
 			RecordEndTime=DateTime.Now;
 			this.TrimRecording();
 		}

@@ -144,19 +144,24 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>The device stand-in: records a silent clip of the asked length.</summary>
+    /// <summary>The device stand-in: one microphone, which a null or empty name also picks (the default device);
+    /// records a silent clip of the asked length. A name it does not have records nothing.</summary>
     public static class Microphone
     {
-        private static string recordingDevice;
+        private const string DeviceName = "Stand-in microphone";
+        private static bool recording;
+
+        private static bool IsDevice(string deviceName) { return string.IsNullOrEmpty(deviceName) || deviceName == DeviceName; }
 
         public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
         {
-            recordingDevice = deviceName;
+            if (!IsDevice(deviceName)) return null;
+            recording = true;
             return AudioClip.Create("Microphone", lengthSec * frequency, 1, frequency, false, false);
         }
 
-        public static void End(string deviceName) { if (recordingDevice == deviceName) recordingDevice = null; }
+        public static void End(string deviceName) { if (IsDevice(deviceName)) recording = false; }
 
-        public static bool IsRecording(string deviceName) { return recordingDevice != null && recordingDevice == deviceName; }
+        public static bool IsRecording(string deviceName) { return recording && IsDevice(deviceName); }
     }
 }
