@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace 열
@@ -10,12 +11,11 @@ namespace 열
         /// Any failure while serializing or writing is logged and swallowed, so a failed save
         /// leaves the previous stored state in place.
         /// </summary>
-        public static void SaveState(GameState a)
+        public static void SaveState(GameState state)
         {
             try
             {
-                var b = 옂.열(a);
-                PlayerPrefs.SetString("GameState", b);
+                PlayerPrefs.SetString("GameState", JsonConvert.SerializeObject(state));
             }
             catch (Exception e)
             {
@@ -29,11 +29,10 @@ namespace 열
             {
                 // An empty or missing key means no save exists; callers get null rather than a
                 // default GameState.
-                var a = PlayerPrefs.GetString("GameState", string.Empty);
-                if (string.IsNullOrEmpty(a))
+                var json = PlayerPrefs.GetString("GameState", string.Empty);
+                if (string.IsNullOrEmpty(json))
                     return null;
-                var c = new 엋(a);
-                return c.Deserialize<GameState>();
+                return JsonConvert.DeserializeObject<GameState>(json);
             }
             catch (Exception e)
             {
@@ -52,8 +51,8 @@ namespace 열
                 var textAsset = Resources.Load(filePath) as TextAsset;
                 using (var memoryStream = new MemoryStream(textAsset.bytes))
                 {
-                    var c = new 엋(memoryStream);
-                    obj = c.Deserialize<T>();
+                    var reader = new StreamReader(memoryStream);
+                    obj = JsonConvert.DeserializeObject<T>(reader.ReadToEnd());
                 }
             }
             catch (Exception e)
@@ -74,8 +73,8 @@ namespace 열
                 var textAsset = DLCManager.GetData<TextAsset>(filePath);
                 using (var memoryStream = new MemoryStream(textAsset.bytes))
                 {
-                    var c = new 엋(memoryStream);
-                    obj = c.Deserialize<T>();
+                    var reader = new StreamReader(memoryStream);
+                    obj = JsonConvert.DeserializeObject<T>(reader.ReadToEnd());
                 }
             }
             catch (Exception e)
