@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Core;
 
 /// <summary>
 /// A set of clips read from a JSON template: the cat's event sounds, or a track's lyrics and
@@ -18,7 +19,7 @@ public class ClipsStates
 	{
 		if (Data.Count == 0)
 			return null;
-		return Data[열.RandomUtils.GetRandom().Next(0, Data.Count)];
+		return Data[RandomUtils.GetRandom().Next(0, Data.Count)];
 	}
 
 	public ClipEntry GetClipEntryById(string id)

@@ -1,7 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using Soomla.Store;
-using 열;
+using Core;
 
 /// <summary>
 /// Starts the game: loads the saved state, opens the store, builds the track list, loads the DLC bundles and

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Soomla.Store;
 using Game;
-using 열;
+using Core;
 
 /// <summary>
 /// Drives the bubble mini-game: a per-frame loop spawns bubbles and items, counts pops and misses,

@@ -1,5 +1,5 @@
 using UnityEngine;
-using 열;
+using Core;
 
 /// <summary>
 /// Handle Animation events. 

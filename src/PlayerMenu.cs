@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using 열;
+using Core;
 
 public class PlayerMenu : MonoBehaviour
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Soomla.Store;
+using Core;
 
 public class SongsPurchaseMenu : MonoBehaviour
 {
@@ -84,7 +85,7 @@ public class SongsPurchaseMenu : MonoBehaviour
 		Debug.Log("OnMarketPurchase!");
 		this.UpdateChecks();
 		// Rebuilds the track list so newly bought songs are available without a restart.
-		global::열.TrackList.Init();
+		TrackList.Init();
 	}
 
 	public void OnRestoreTransactionsFinished(bool success)

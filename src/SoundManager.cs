@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Core;
 
 [RequireComponent(typeof(AudioListener))]
 public class SoundManager : MonoBehaviour
@@ -151,9 +152,9 @@ public class SoundManager : MonoBehaviour
 		if (!this.catEventSource.enabled)
 			return;
 
-		if (global::열.CatEventAudio.Instance().CurrentState == global::열.CatEventAudio.PlayState.Playing && !this.catEventSource.isPlaying)
+		if (CatEventAudio.Instance().CurrentState == CatEventAudio.PlayState.Playing && !this.catEventSource.isPlaying)
 		{
-			global::열.CatEventAudio.Instance().StopEvent();
+			CatEventAudio.Instance().StopEvent();
 		}
 	}
 

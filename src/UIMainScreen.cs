@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Advertisements;
 using Soomla.Store;
-using 열;
+using Core;
 
 public class UIMainScreen : MonoBehaviour
 {

@@ -5,7 +5,7 @@ using System.Linq;
 using Soomla.Store;
 using UnityEngine;
 using Xunit;
-using 열;
+using Core;
 using Object = UnityEngine.Object;
 
 public class CoreTests

@@ -3,7 +3,7 @@ using System.Linq;
 using Soomla.Store;
 using UnityEngine;
 using Xunit;
-using 열;
+using Core;
 
 public class MainScreenTests
 {

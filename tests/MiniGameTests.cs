@@ -5,7 +5,7 @@ using System.Reflection;
 using Game;
 using UnityEngine;
 using Xunit;
-using 열;
+using Core;
 
 public class MiniGameTests
 {

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using 열;
+using Core;
 
 public class PartsTests
 {

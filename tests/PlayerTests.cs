@@ -4,8 +4,8 @@ using System.Reflection;
 using Soomla.Store;
 using UnityEngine;
 using Xunit;
-using 열;
-using E = 열.CatEventAudio.CatEvent;
+using Core;
+using E = Core.CatEventAudio.CatEvent;
 
 /// <summary>The player (jobs 8 to 16), driven by the host's taps as a player would.</summary>
 public class PlayerTests

@@ -1,4 +1,4 @@
-namespace 열{
+namespace Core{
 	/// <summary>
 	/// Evaluates one axis of a quadratic Bezier; t=0 gives start and t=1 gives end, e.g. (0, 10, 0,
 	/// 0.5) gives 5.

@@ -1,10 +1,10 @@
-namespace 열
+namespace Core
 {
-    public static class 열
+    public static class UIConstants
     {
         /// <summary>
         /// The UI's virtual width; ScreenResolution derives the virtual height from it.
         /// </summary>
-        public const int 얇 = 1000;
+        public const int VirtualWidth = 1000;
     }
 }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 
-namespace 열{
+namespace Core{
 /// <summary>
 /// Lazily created singleton that plays one cat clip at a time on a shared audio source.
 /// </summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace 열{
+namespace Core{
     /// <summary>
     /// Ear-clipping triangulation using only x and y; z is ignored.
     /// </summary>

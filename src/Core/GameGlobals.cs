@@ -1,6 +1,6 @@
 using System;
 
-namespace 열
+namespace Core
 {
     /// <summary>
     /// Process-wide static state; values live until the app exits and are not persisted here.

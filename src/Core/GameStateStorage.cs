@@ -3,7 +3,7 @@ using System.IO;
 using Newtonsoft.Json;
 using UnityEngine;
 
-namespace 열
+namespace Core
 {
     public class GameStateStorage
     {

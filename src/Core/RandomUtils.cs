@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-namespace 열
+namespace Core
 {
     public class RandomUtils
     {

@@ -1,7 +1,7 @@
 using Soomla.Store;
 using System.Collections.Generic;
 
-namespace 열
+namespace Core
 {
     /// <summary>
     /// Track numbers are assigned consecutively, so the same track can get a different number
