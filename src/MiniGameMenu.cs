@@ -215,7 +215,7 @@ public class MiniGameMenu : MonoBehaviour
                 }
             }
 
-            GameGlobals.stateFlag1 = false;
+            GameGlobals.pushBubbleAllowed = false;
 
             this.UpdateBtnPlayState();
         }
@@ -235,7 +235,7 @@ public class MiniGameMenu : MonoBehaviour
         }
 
         this.gameStarted = this.gamePause = false;
-        GameGlobals.stateFlag1 = false;
+        GameGlobals.pushBubbleAllowed = false;
 
         World3D.Instance.bottle.GetComponent<Renderer>().enabled = false;
         World3D.Instance.stick.GetComponent<Renderer>().enabled = false;
@@ -294,7 +294,7 @@ public class MiniGameMenu : MonoBehaviour
         this.gameStarted = false;
         this.gamePause = false;
 
-        GameGlobals.stateFlag2 = GameGlobals.stateFlag3 = false;
+        GameGlobals.hideBottleAfterPush = GameGlobals.bubbleSplashForPipeDevice = false;
 
         // Each started game uses one daily attempt and locks the refill for 24 hours. When no
         // daily attempts are left, nothing is counted here, so the play was covered by the bought
@@ -465,7 +465,7 @@ public class MiniGameMenu : MonoBehaviour
         attemptsCount = 0;
         pointsBubbleBursted = 0;
         
-        GameGlobals.stateFlag1 = GameGlobals.stateFlag2 = GameGlobals.stateFlag3 = false;
+        GameGlobals.pushBubbleAllowed = GameGlobals.hideBottleAfterPush = GameGlobals.bubbleSplashForPipeDevice = false;
 
         this.UpdateLevelInterface(this.currentLevel);
         // The record and the best level are saved after every level end, not only when the game
@@ -552,7 +552,7 @@ public class MiniGameMenu : MonoBehaviour
         }
         else
         {
-            GameGlobals.stateFlag1 = false;
+            GameGlobals.pushBubbleAllowed = false;
             World3D.Instance.catModel.GetComponent<Animation>().CrossFade("pushBubble");
         }
 
@@ -564,7 +564,7 @@ public class MiniGameMenu : MonoBehaviour
     /// </summary>
     private void DiagonalAnimationFinish()
     {
-        GameGlobals.stateFlag1 = false;
+        GameGlobals.pushBubbleAllowed = false;
         World3D.Instance.bottle.GetComponent<Renderer>().enabled = false;
         World3D.Instance.stick.GetComponent<Renderer>().enabled = false;
     }
@@ -574,7 +574,7 @@ public class MiniGameMenu : MonoBehaviour
     /// </summary>
     private void OnBtnClickBackFinish()
     {
-        GameGlobals.stateFlag1 = false;
+        GameGlobals.pushBubbleAllowed = false;
         World3D.Instance.bottle.GetComponent<Renderer>().enabled = false;
         World3D.Instance.stick.GetComponent<Renderer>().enabled = false;
     }
@@ -584,7 +584,7 @@ public class MiniGameMenu : MonoBehaviour
     /// </summary>
     private void OnBtnClickBackAnimationFinish()
     {
-        GameGlobals.stateFlag1 = false;
+        GameGlobals.pushBubbleAllowed = false;
         World3D.Instance.bottle.GetComponent<Renderer>().enabled = false;
         World3D.Instance.stick.GetComponent<Renderer>().enabled = false;
     }
@@ -594,7 +594,7 @@ public class MiniGameMenu : MonoBehaviour
     /// </summary>
     private void OnAnimationPauseFinish()
     {
-        GameGlobals.stateFlag1 = false;
+        GameGlobals.pushBubbleAllowed = false;
         World3D.Instance.bottle.GetComponent<Renderer>().enabled = false;
         World3D.Instance.stick.GetComponent<Renderer>().enabled = false;
 
@@ -606,7 +606,7 @@ public class MiniGameMenu : MonoBehaviour
     /// </summary>
     private void OnAttemptWraspAnimationFinish()
     {
-        GameGlobals.stateFlag1 = false;
+        GameGlobals.pushBubbleAllowed = false;
         World3D.Instance.catModel.GetComponent<Animation>().CrossFade("pushBubble");
     }
 
@@ -615,7 +615,7 @@ public class MiniGameMenu : MonoBehaviour
     /// </summary>
     private void OnAnimationWinInternalFinishEvent()
     {
-        GameGlobals.stateFlag1 = false;
+        GameGlobals.pushBubbleAllowed = false;
         World3D.Instance.catModel.GetComponent<Animation>().CrossFade("pushBubble");
     }
 
@@ -624,7 +624,7 @@ public class MiniGameMenu : MonoBehaviour
     /// </summary>
     private void OnAnimationWinFinish()
     {
-        GameGlobals.stateFlag1 = false;
+        GameGlobals.pushBubbleAllowed = false;
         World3D.Instance.bottle.GetComponent<Renderer>().enabled = false;
         World3D.Instance.stick.GetComponent<Renderer>().enabled = false;
 
@@ -784,9 +784,9 @@ public class MiniGameMenu : MonoBehaviour
             return;
         }
 
-        // burnAngle resets while the cat is visible, so each new burst starts with the full push
-        // of 5.
-        if (!GameGlobals.stateFlag1)
+        // burnAngle resets while pushing is not allowed, so each new burst starts with the full
+        // push of 5.
+        if (!GameGlobals.pushBubbleAllowed)
         {
             burnAngle = 5;
             return;
@@ -822,7 +822,7 @@ public class MiniGameMenu : MonoBehaviour
         this.burnAngle -= seconds;
 
         // This flag is set when the next bubble is more than 3 s away.
-        GameGlobals.stateFlag2 = momentAngleBurn.Subtract(DateTime.Now).TotalSeconds > 3;
+        GameGlobals.hideBottleAfterPush = momentAngleBurn.Subtract(DateTime.Now).TotalSeconds > 3;
         this.ShowBubblesSplash(World3D.Instance.bubbleSpawnPoint.transform.position);
     }
 
@@ -860,10 +860,10 @@ public class MiniGameMenu : MonoBehaviour
     /// </summary>
     private void CheckMissedBubbleTarget()
     {
-        if (GameGlobals.stateFlag3)
+        if (GameGlobals.bubbleSplashForPipeDevice)
         {
             this.ShowBubblesSplash(World3D.Instance.bubbleSpawnPoint.transform.position);
-            GameGlobals.stateFlag3 = false;
+            GameGlobals.bubbleSplashForPipeDevice = false;
         }
 
         if (bubbles.Count == 0)

@@ -34,11 +34,11 @@ public void HideBubbleDevices(){
 }
 
 public void AllowPushBubble(){
-	GameGlobals.stateFlag1=true;
+	GameGlobals.pushBubbleAllowed=true;
 }
 
 public void DisallowPushBubble(){
-	GameGlobals.stateFlag1=false;
+	GameGlobals.pushBubbleAllowed=false;
 }
 
 public void StartPushBubble(){
@@ -49,13 +49,13 @@ public void StartPushBubble(){
 /// CrossFadeQueued waits for hideBubbleBottle to finish, then blends into default over 0.5 s.
 /// </summary>
 public void EndOfPushBubble(){
-	if(GameGlobals.stateFlag2){
+	if(GameGlobals.hideBottleAfterPush){
 		GetComponent<Animation>().CrossFade("hideBubbleBottle");
 		GetComponent<Animation>().CrossFadeQueued("default", 0.5f);
 	}
 }
 
 public void AllowBubbleSplashForPipeDevice(){
-	GameGlobals.stateFlag3=true;
+	GameGlobals.bubbleSplashForPipeDevice=true;
 }
 }

@@ -87,27 +87,27 @@ public class PartsTests
             try
             {
                 scene.Run("tap OnCatEvent.ShowCup", "tap OnCatEvent.ShowBubbleDevices", "tap OnCatEvent.AllowPushBubble");
-                Assert.True(shown(cat.cup) && shown(cat.bubbleBottle) && shown(cat.bubbleStick) && GameGlobals.stateFlag1);
+                Assert.True(shown(cat.cup) && shown(cat.bubbleBottle) && shown(cat.bubbleStick) && GameGlobals.pushBubbleAllowed);
                 scene.Run("tap OnCatEvent.HideBubbleDevices", "tap OnCatEvent.DisallowPushBubble");
-                Assert.False(shown(cat.bubbleBottle) || shown(cat.bubbleStick) || GameGlobals.stateFlag1);
+                Assert.False(shown(cat.bubbleBottle) || shown(cat.bubbleStick) || GameGlobals.pushBubbleAllowed);
                 scene.Run("tap OnCatEvent.HideCup");
                 Assert.False(shown(cat.cup));
                 scene.Run("tap OnCatEvent.ShowCup", "tap OnCatEvent.OnDefault");
                 Assert.False(shown(cat.cup));
 
-                GameGlobals.stateFlag2 = false;
+                GameGlobals.hideBottleAfterPush = false;
                 scene.Run("tap OnCatEvent.StartPushBubble", "tap OnCatEvent.EndOfPushBubble");
                 Assert.True(animation.IsPlaying("pushBubble"));
-                GameGlobals.stateFlag2 = true;
+                GameGlobals.hideBottleAfterPush = true;
                 scene.Run("tap OnCatEvent.EndOfPushBubble");
                 Assert.True(animation.IsPlaying("hideBubbleBottle"));
                 Assert.Equal(new[] { "default" }, animation.queued);
 
-                GameGlobals.stateFlag3 = false;
+                GameGlobals.bubbleSplashForPipeDevice = false;
                 scene.Run("tap OnCatEvent.AllowBubbleSplashForPipeDevice");
-                Assert.True(GameGlobals.stateFlag3);
+                Assert.True(GameGlobals.bubbleSplashForPipeDevice);
             }
-            finally { GameGlobals.stateFlag1 = GameGlobals.stateFlag2 = GameGlobals.stateFlag3 = false; }
+            finally { GameGlobals.pushBubbleAllowed = GameGlobals.hideBottleAfterPush = GameGlobals.bubbleSplashForPipeDevice = false; }
         }
     }
 

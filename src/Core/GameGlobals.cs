@@ -12,9 +12,9 @@ namespace Core
         private static Action eventAHandlers;
         private static Action eventBHandlers;
         public static ClipsStates clipsStates = new ClipsStates();
-        public static bool stateFlag1 = false;
-        public static bool stateFlag2 = false;
-        public static bool stateFlag3 = false;
+        public static bool pushBubbleAllowed = false;
+        public static bool hideBottleAfterPush = false;
+        public static bool bubbleSplashForPipeDevice = false;
 
         public static event Action EventA
         {
