@@ -13,17 +13,17 @@ public class DownloadMenu : MonoBehaviour
 	public static DownloadMenu Show(bool isCaching)
 	{
 		// Loaded on every Show; unlike the songs menu, the prefab is not cached.
-		GameObject ss_oPrefab = (Resources.Load("Prefabs/DownloadMenu") as GameObject);
+		GameObject prefab = (Resources.Load("Prefabs/DownloadMenu") as GameObject);
 		
 		UIRoot uiroot = (UIRoot)Object.FindObjectOfType(typeof(UIRoot));
-		GameObject gameObject = NGUITools.AddChild(uiroot.gameObject, ss_oPrefab);
-		DownloadMenu component = gameObject.GetComponent<DownloadMenu>();
+		GameObject gameObject = NGUITools.AddChild(uiroot.gameObject, prefab);
+		DownloadMenu menu = gameObject.GetComponent<DownloadMenu>();
 		
 		gameObject.GetComponent<UIWidget>().SetAnchor(uiroot.gameObject, 0, 0, 0, 0);
 
-		component.SetData (isCaching);
+		menu.SetData (isCaching);
 
-		return component;
+		return menu;
 	}
 
 	private void SetData(bool isCaching)

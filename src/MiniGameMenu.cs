@@ -1082,10 +1082,10 @@ public class MiniGameMenu : MonoBehaviour
     /// <summary>
     /// Ons the select level.
     /// </summary>
-    /// <param name="num">Number.</param>
-    private void OnSelectLevel(int num)
+    /// <param name="level">Level.</param>
+    private void OnSelectLevel(int level)
     {
-        this.startLevel = num;
+        this.startLevel = level;
 
         this.Clear();
         // Clear delays spawning by one second, and this line removes that delay for a newly chosen

@@ -46,7 +46,7 @@ public class PlayerMenu : MonoBehaviour
 
 	void Awake()
 	{
-		SoundManager.OnPlayTime += OnPlaybackStarted;
+		SoundManager.OnPlayTime += OnMusicFinished;
 		SoundManager.OnVoiceComplete += OnPlaybackFinished;
 		musicSlider.onDragFinished = OnMusicSliderDraged; 
 		blockUI.SetActive(false);
@@ -65,7 +65,7 @@ public class PlayerMenu : MonoBehaviour
 
 	void Update()
 	{
-		praceEarHandler();
+		PlayIdleByTime();
 		if (music == null) return;
 
 		// The highlight background is hidden every frame while music is stopped or the slider is
@@ -102,7 +102,7 @@ public class PlayerMenu : MonoBehaviour
 
 	void OnDestroy()
 	{
-		SoundManager.OnPlayTime -= OnPlaybackStarted;
+		SoundManager.OnPlayTime -= OnMusicFinished;
 		SoundManager.OnVoiceComplete -= OnPlaybackFinished;
 	}
 
@@ -366,9 +366,9 @@ public class PlayerMenu : MonoBehaviour
     }
 
 	/// <summary>
-	/// Starting playback of the recording resets the song to the start and shows the play icon.
+	/// The song's end resets it to the start and shows the play icon.
 	/// </summary>
-	private void OnPlaybackStarted()
+	private void OnMusicFinished()
 	{
         Stop();
         this.playButtonIcon.spriteName = btnPlayIcon;
@@ -423,12 +423,12 @@ public class PlayerMenu : MonoBehaviour
     private string FormatTime(float time)
     {
         // Minutes and zero-padded seconds, e.g. 125.7 s gives "2:05".
-        float money = Mathf.Floor(time % 60);
-        float security = Mathf.Floor(time / 60); 
-        if (money < 10)
-            return security + ":0" + money;
+        float seconds = Mathf.Floor(time % 60);
+        float minutes = Mathf.Floor(time / 60); 
+        if (seconds < 10)
+            return minutes + ":0" + seconds;
         else
-            return security + ":" + money;
+            return minutes + ":" + seconds;
     }
 
     private void RunTextAnimation()
@@ -564,7 +564,7 @@ public class PlayerMenu : MonoBehaviour
 		blockUI.SetActive(true);
 		roof.transform.localPosition = new Vector3(roof.transform.localPosition.x,roof.transform.localPosition.y, 0.0f);
         // The palm overlay and input blocker stay up until the animation callback closes them.
-        CatEventAudio.Instance().Play(CatEventAudio.CatEvent.PlayWithCatHead,  "clapHead2",  false, congratulationComplite);
+        CatEventAudio.Instance().Play(CatEventAudio.CatEvent.PlayWithCatHead,  "clapHead2",  false, ClapHeadFinish);
     }
     void OnTail()
     {
@@ -604,7 +604,7 @@ public class PlayerMenu : MonoBehaviour
             {
                 blockUI.SetActive(true);
                 roof.transform.localPosition = new Vector3(roof.transform.localPosition.x, roof.transform.localPosition.y, 0.0f);
-                CatEventAudio.Instance().Play(CatEventAudio.CatEvent.PlayWithCatHead, "clapHead2", false, congratulationComplite);
+                CatEventAudio.Instance().Play(CatEventAudio.CatEvent.PlayWithCatHead, "clapHead2", false, ClapHeadFinish);
             }
             clapHeadCount = 3;
         }
@@ -616,7 +616,7 @@ public class PlayerMenu : MonoBehaviour
         CatEventAudio.Instance().Play(CatEventAudio.CatEvent.PlayWithCatBody, string.Empty, true);
     }
 
-	void congratulationComplite()
+	void ClapHeadFinish()
 	{
 		ClosePalm();
 		blockUI.SetActive(false);
@@ -628,7 +628,7 @@ public class PlayerMenu : MonoBehaviour
 		roof.transform.localPosition = new Vector3(roof.transform.localPosition.x,roof.transform.localPosition.y, 1000.0f);
 	}
 
-    void praceEarHandler()
+    void PlayIdleByTime()
     {
         // Ear gliding is tried at random 20–59 s intervals, and only while nothing is playing and
         // the ear animation state is current.

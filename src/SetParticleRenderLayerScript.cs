@@ -6,10 +6,10 @@ public class SetParticleRenderLayerScript : MonoBehaviour
 {
 	private void Start()
 	{
-		SpriteRenderer component = GetComponent<SpriteRenderer>();
+		SpriteRenderer sprite = GetComponent<SpriteRenderer>();
 		// Copies the sprite's sorting layer and order so the particles draw at the same depth as
 		// the sprite; later changes to the sprite are not mirrored.
-		GetComponent<ParticleSystem>().GetComponent<Renderer>().sortingLayerID = component.sortingLayerID;
-		GetComponent<ParticleSystem>().GetComponent<Renderer>().sortingOrder = component.sortingOrder;
+		GetComponent<ParticleSystem>().GetComponent<Renderer>().sortingLayerID = sprite.sortingLayerID;
+		GetComponent<ParticleSystem>().GetComponent<Renderer>().sortingOrder = sprite.sortingOrder;
 	}
 }

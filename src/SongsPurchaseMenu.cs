@@ -6,7 +6,7 @@ using Core;
 
 public class SongsPurchaseMenu : MonoBehaviour
 {
-	private static GameObject s_sPrefab;
+	private static GameObject s_prefab;
 
 	public UISprite checkBox1;
 	public UISprite checkBox2;
@@ -23,17 +23,17 @@ public class SongsPurchaseMenu : MonoBehaviour
 	/// </summary>
 	public static SongsPurchaseMenu Show()
 	{
-		if (s_sPrefab == null)
+		if (s_prefab == null)
 		{
-			s_sPrefab = (Resources.Load("Prefabs/Panels/SongsPurchaseMenu") as GameObject);
+			s_prefab = (Resources.Load("Prefabs/Panels/SongsPurchaseMenu") as GameObject);
 		}
 		UIRoot uiroot = (UIRoot)UnityEngine.Object.FindObjectOfType(typeof(UIRoot));
-		GameObject gameObject = NGUITools.AddChild(uiroot.gameObject, s_sPrefab);
-		SongsPurchaseMenu component = gameObject.GetComponent<SongsPurchaseMenu>();
+		GameObject gameObject = NGUITools.AddChild(uiroot.gameObject, s_prefab);
+		SongsPurchaseMenu menu = gameObject.GetComponent<SongsPurchaseMenu>();
 		// Anchors stretch the panel to fill the UI root.
 		gameObject.GetComponent<UIWidget>().SetAnchor(uiroot.gameObject, 0, 0, 0, 0);
-		component.SetData();
-		return component;
+		menu.SetData();
+		return menu;
 	}
 
 	public void SetData()

@@ -70,10 +70,10 @@ public class UIMainScreen : MonoBehaviour
         int pack1Balance = StoreInventory.GetItemBalance("songsPack1");
         int pack2Balance = StoreInventory.GetItemBalance("songsPack2");
         int pack3Balance = StoreInventory.GetItemBalance("songsPack3");
-        int pack4Balance = StoreInventory.GetItemBalance("songsAllPack");
+        int allPacksBalance = StoreInventory.GetItemBalance("songsAllPack");
         // The button hides when packs 1–3 are all owned or the all-songs pack is owned; && binds
         // tighter than ||.
-        bool isSongsPurchased = pack1Balance > 0 && pack2Balance > 0 && pack3Balance > 0 || pack4Balance > 0;
+        bool isSongsPurchased = pack1Balance > 0 && pack2Balance > 0 && pack3Balance > 0 || allPacksBalance > 0;
         btnPurchase.SetActive(!isSongsPurchased);
     }
 
@@ -166,12 +166,12 @@ public class UIMainScreen : MonoBehaviour
         // Quitting first saves settings and detaches the store handlers.
         if (Input.GetKey(KeyCode.Escape) || Input.GetKey (KeyCode.Home) || Input.GetKey (KeyCode.Menu)) 
 		{
-            PauseGuth();
+            PrepareToQuit();
             Application.Quit(); 
         }
     }
 
-    void PauseGuth()
+    void PrepareToQuit()
     {
         GameStateStorage.SaveState(GameGlobals.gameState);
         StoreEvents.OnMarketPurchase -= OnMarketPurchase;

@@ -141,9 +141,9 @@ World3D.Instance.PlayDefaultAnimation();
 public void StopEvent(){
 	// onStop is copied first because StopInterrupt clears it. The callback runs after the state
 	// reset and may start a new Play.
-	var t=onStop;
+	var stopHandler=onStop;
 	StopInterrupt();
-	if(t!=null){t();
+	if(stopHandler!=null){stopHandler();
 	}
 }
 private void LoadClips(CatEventAudio.CatEvent eventState, GameStateStorage reader, string file){ 				

@@ -28,14 +28,14 @@ namespace Core
             return s_random.Next(-1, 2);
         }
 
-        public static Vector2 GetCameraWorldSize(Camera a)
+        public static Vector2 GetCameraWorldSize(Camera camera)
         {
             // Example: 1920x1080 with orthographicSize 5 gives height 10 and width about 17.78
             // world units.
-            var num = (float)Screen.width / (float)Screen.height;
-            var orthographicSize = a.orthographicSize * 2f;
-            var x = orthographicSize * num;
-            return new Vector2(x, orthographicSize);
+            var aspect = (float)Screen.width / Screen.height;
+            var height = camera.orthographicSize * 2f;
+            var width = height * aspect;
+            return new Vector2(width, height);
         }
     }
 }

@@ -29,12 +29,12 @@ namespace Core
             // throw on duplicate keys.
             s_tracks.Clear();
             // Owning the all-songs pack unlocks every pack block below.
-            bool triggerCondition = StoreInventory.GetItemBalance("songsAllPack") > 0;
+            bool ownsAllPacks = StoreInventory.GetItemBalance("songsAllPack") > 0;
             int num = 3;
             s_tracks.Add(1, "Track01");
             s_tracks.Add(2, "Track02");
             s_tracks.Add(3, "Track03");
-            if (triggerCondition || StoreInventory.GetItemBalance("songsPack1") > 0)
+            if (ownsAllPacks || StoreInventory.GetItemBalance("songsPack1") > 0)
             {
                 num++;
                 // With only songsPack2 owned, Track08 gets number 4, not 7.
@@ -44,7 +44,7 @@ namespace Core
                 num++;
                 AddTrack(num, "Track06");
             }
-            if (triggerCondition || StoreInventory.GetItemBalance("songsPack2") > 0)
+            if (ownsAllPacks || StoreInventory.GetItemBalance("songsPack2") > 0)
             {
                 num++;
                 // No Track07 is listed anywhere.
@@ -54,7 +54,7 @@ namespace Core
                 num++;
 				AddTrack(num, "Track010");
 			}
-			if (triggerCondition || StoreInventory.GetItemBalance("songsPack3") > 0)
+			if (ownsAllPacks || StoreInventory.GetItemBalance("songsPack3") > 0)
 			{
 				num++;
 				AddTrack(num, "Track011");
@@ -65,9 +65,9 @@ namespace Core
 			}
 		}
 
-        private static void AddTrack(int a, string b)
+        private static void AddTrack(int number, string id)
         {
-            s_tracks.Add(a, b);
+            s_tracks.Add(number, id);
         }
     }
 }
