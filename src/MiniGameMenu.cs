@@ -272,9 +272,8 @@ public class MiniGameMenu : MonoBehaviour
 
         this.BurnWindow();
 
-        // This is a fixed 3 rather than ATTEMPTS_COUNT. Only the first three entries of
-        // attemptsBubbles are used as lives.
-        this.attempts = 3;
+        // Only the first ATTEMPTS_COUNT entries of attemptsBubbles are used as lives.
+        this.attempts = ATTEMPTS_COUNT;
         this.attemptsCount = 0;
         this.isBestResult = false;
         this.pointsScore = 0;
@@ -349,7 +348,7 @@ public class MiniGameMenu : MonoBehaviour
             attemptsCount++;
             pointsBubbleBursted++;
             // Each pop is worth the current level: 1 point at level 1, 5 at level 5.
-            pointsScore += 1 * currentLevel;
+            pointsScore += POINTS_FOR_BUBBLE * currentLevel;
 
             this.labelScores.text = string.Format(Localization.Get("bubbleGameScrores"), pointsScore);
 
@@ -817,7 +816,7 @@ public class MiniGameMenu : MonoBehaviour
 
         // The spawn interval falls with level. Level 1 gives 30 / 20 = 1.5 s, and level 10 gives
         // 0.15 s.
-        float seconds = 30f / (currentLevel * 20f);
+        float seconds = 30f / (currentLevel * BUBBLES_COUNT_FIRST);
         momentAngleBurn = DateTime.Now.AddSeconds(seconds);
         this.burnAngle -= seconds;
 
@@ -840,7 +839,7 @@ public class MiniGameMenu : MonoBehaviour
         item.GetComponentInChildren<Item>().SetData(() => { OnItemDestroy(item); });
         items.Add(item);
 
-        Vector2 force = (Vector2)Vector3.one;
+        Vector2 force = Vector3.one;
         item.GetComponent<Rigidbody2D>().AddForce(force, UnityEngine.ForceMode2D.Impulse);
         item.GetComponent<Rigidbody2D>().AddTorque(RandomUtils.GetRandom().Next(-10, 10));
 

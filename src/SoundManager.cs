@@ -166,8 +166,7 @@ public class SoundManager : MonoBehaviour
 
 	public static AudioClip GetAudioFromResource(string resourcePath) 
 	{
-		AudioClip audioClip = (AudioClip)Resources.Load(resourcePath);
-		return  audioClip;
+		return (AudioClip)Resources.Load(resourcePath);
 	}
 
 	public static void SetBackgroundMusicClip(AudioClip clip)

@@ -192,7 +192,7 @@ public class VoiceRecorder{
 		private void TrimRecording(){
 			AudioClip clipToSet=RecordedClip;
 			float lengthSec=clipToSet.length;
-			float sampleCount=(float)clipToSet.samples;
+			float sampleCount=clipToSet.samples;
 			float samplesPerSec=sampleCount/lengthSec;
 			double elapsedSec=RecordEndTime.Subtract(RecordStartTime).TotalSeconds;
 				

@@ -58,32 +58,9 @@ namespace Core{
 				// working list.
 				if(Snip(points, previous, current, next, remaining, vertexIndices))
 				{
-						var triIndex_0
-						 = 
-						vertexIndices[
-						previous
-						]
-						;
-						var triIndex_1
-						 = 
-						vertexIndices[
-						current
-						]
-						;
-						var triIndex_2
-						 = 
-						vertexIndices[
-						next
-						]
-						;
-						indices.Add(
-						triIndex_0
-						);indices.Add(
-						triIndex_1
-						);indices.Add(
-						triIndex_2
-						)
-						;
+					indices.Add(vertexIndices[previous]);
+					indices.Add(vertexIndices[current]);
+					indices.Add(vertexIndices[next]);
 					triangleCount++;
 					int target =current;
 
